@@ -70,7 +70,7 @@ namespace CalteBex.Gadgets.CommandSpy
     {
         public MyToolWindow() : base( null )
         {
-            SELogging.Write( "Entering constructor of Command Spy tool window", SELoggingPriority.INFO );
+            SELogging.Write( "Entering constructor of Command Spy tool window", SELoggingPriority.Information );
 
             // Resource IDs are looked up through GetResourceString, which turns 108 into the name
             // "#108".
@@ -106,7 +106,7 @@ namespace CalteBex.Gadgets.CommandSpy
 
         protected override void Dispose(bool disposing)
         {
-            SELogging.Write( "Entered Dispose of CommandSpy tool window", SELoggingPriority.INFO );
+            SELogging.Write( "Entered Dispose of CommandSpy tool window", SELoggingPriority.Information );
 
             // save the tool window layout ...
             m_control.SaveLayout();
@@ -198,7 +198,7 @@ namespace CalteBex.Gadgets.CommandSpy
             string location = Assembly.GetExecutingAssembly().Location;
             location = Path.GetDirectoryName( location );
             SELogging.Initialize( location );
-            SELogging.Write( "Entering constructor for CommandSpy", SELoggingPriority.INFO );
+            SELogging.Write( "Entering constructor for CommandSpy", SELoggingPriority.Information );
         }
 
         #region Event Handlers
@@ -231,7 +231,7 @@ namespace CalteBex.Gadgets.CommandSpy
             }
             catch (Exception ex)
             {
-                SELogging.HandleException( SEExceptionPolicy.SUPPRESS, ex );
+                SELogging.HandleException( SEExceptionPolicy.ExpectedException, ex );
                 MessageBox.Show( "Unable to show the Command Spy window : " + ex.Message );
             }
         }
@@ -246,7 +246,7 @@ namespace CalteBex.Gadgets.CommandSpy
         /// </summary>
         protected override void Initialize()
         {
-            SELogging.Write( "Entering Initialize for CommandSpy", SELoggingPriority.INFO );
+            SELogging.Write( "Entering Initialize for CommandSpy", SELoggingPriority.Information );
 
             // base.Initialize must run first; it sites the services that GetService uses below.
             base.Initialize();
@@ -276,7 +276,7 @@ namespace CalteBex.Gadgets.CommandSpy
             }
             catch (Exception e)
             {
-                SELogging.HandleException( SEExceptionPolicy.SUPPRESS, e );
+                SELogging.HandleException( SEExceptionPolicy.ExpectedException, e );
             }
         }
 
@@ -394,7 +394,7 @@ namespace CalteBex.Gadgets.CommandSpy
             }
             catch (Exception e)
             {
-                SELogging.HandleException( SEExceptionPolicy.SUPPRESS, e );
+                SELogging.HandleException( SEExceptionPolicy.ExpectedException, e );
             }
         }
 
@@ -407,7 +407,7 @@ namespace CalteBex.Gadgets.CommandSpy
         {
             try
             {
-                SELogging.Write("Executing GotoBindings command", SELoggingPriority.INFO);
+                SELogging.Write("Executing GotoBindings command", SELoggingPriority.Information);
                 DTE dte = (DTE)this.GetService(typeof(DTE));
 
                 string dialog_command = "Tools.Options";
@@ -422,7 +422,7 @@ namespace CalteBex.Gadgets.CommandSpy
             }
             catch (Exception ex)
             {
-                SELogging.HandleException( SEExceptionPolicy.SUPPRESS, ex );
+                SELogging.HandleException( SEExceptionPolicy.ExpectedException, ex );
 
                 // tell the user..
                 string msg = "Unable to show the options dialog.";
@@ -439,12 +439,12 @@ namespace CalteBex.Gadgets.CommandSpy
         {
             try
             {
-                SELogging.Write("Executing ExecCommand command", SELoggingPriority.INFO);
+                SELogging.Write("Executing ExecCommand command", SELoggingPriority.Information);
                 CommandSpyToolWindow.CommandSpyControl.ExecuteSelectedCommand();
             }
             catch (Exception ex)
             {
-                SELogging.HandleException( SEExceptionPolicy.SUPPRESS, ex );
+                SELogging.HandleException( SEExceptionPolicy.ExpectedException, ex );
             }
         }
 
@@ -457,12 +457,12 @@ namespace CalteBex.Gadgets.CommandSpy
         {
             try
             {
-                SELogging.Write("Executing Open command", SELoggingPriority.INFO);
+                SELogging.Write("Executing Open command", SELoggingPriority.Information);
                 CommandSpyToolWindow.CommandSpyControl.LoadSessionData();
             }
             catch (Exception ex)
             {
-                SELogging.HandleException( SEExceptionPolicy.SUPPRESS, ex );
+                SELogging.HandleException( SEExceptionPolicy.ExpectedException, ex );
             }
         }
 
@@ -475,12 +475,12 @@ namespace CalteBex.Gadgets.CommandSpy
         {
             try
             {
-                SELogging.Write("Executing Save command", SELoggingPriority.INFO);
+                SELogging.Write("Executing Save command", SELoggingPriority.Information);
                 CommandSpyToolWindow.CommandSpyControl.SaveSessionData();
             }
             catch (Exception ex)
             {
-                SELogging.HandleException( SEExceptionPolicy.SUPPRESS, ex );
+                SELogging.HandleException( SEExceptionPolicy.ExpectedException, ex );
             }
         }
 
@@ -493,12 +493,12 @@ namespace CalteBex.Gadgets.CommandSpy
         {
             try
             {
-                SELogging.Write("Executing Clear command", SELoggingPriority.INFO);
+                SELogging.Write("Executing Clear command", SELoggingPriority.Information);
                 CommandSpyToolWindow.CommandSpyControl.ClearSessionData();
             }
             catch (Exception ex)
             {
-                SELogging.HandleException( SEExceptionPolicy.SUPPRESS, ex );
+                SELogging.HandleException( SEExceptionPolicy.ExpectedException, ex );
             }
         }
 
@@ -511,12 +511,12 @@ namespace CalteBex.Gadgets.CommandSpy
         {
             try
             {
-                SELogging.Write("Executing Report command", SELoggingPriority.INFO);
+                SELogging.Write("Executing Report command", SELoggingPriority.Information);
                 CommandSpyToolWindow.CommandSpyControl.ReportSessionKeyBindings();
             }
             catch (Exception ex)
             {
-                SELogging.HandleException( SEExceptionPolicy.SUPPRESS, ex );
+                SELogging.HandleException( SEExceptionPolicy.ExpectedException, ex );
             }
         }
 

@@ -84,11 +84,11 @@ namespace CalteBex.Gadgets.CommandSpy
                 string columnInfo = (string)key.GetValue("ColumnSettings");
                 m_listViewSettings.DeserializeColumnData(columnInfo);
 
-                SELogging.Write("Successfully restored the layout", SELoggingPriority.Low);
+                SELogging.Write("Successfully restored the layout", SELoggingPriority.Debug);
             }
             catch (Exception ex)
             {
-                SELogging.HandleException(SEExceptionPolicy.LogAndNotify, ex);
+                SELogging.HandleException(SEExceptionPolicy.UnexpectedException, ex);
             }
             finally
             {
@@ -110,11 +110,11 @@ namespace CalteBex.Gadgets.CommandSpy
                 string columnInfo = m_listViewSettings.SerializeColumnData();
                 key.SetValue("ColumnSettings", columnInfo);
 
-                SELogging.Write("Successfully saved the layout", SELoggingPriority.Low);
+                SELogging.Write("Successfully saved the layout", SELoggingPriority.Debug);
             }
             catch (Exception ex)
             {
-                SELogging.HandleException(SEExceptionPolicy.LogAndNotify, ex);
+                SELogging.HandleException(SEExceptionPolicy.UnexpectedException, ex);
             }
             finally
             {
@@ -329,7 +329,7 @@ namespace CalteBex.Gadgets.CommandSpy
             }
             catch (Exception ex)
             {
-                SELogging.HandleException(SEExceptionPolicy.LogAndNotify, ex);
+                SELogging.HandleException(SEExceptionPolicy.UnexpectedException, ex);
 
                 string msg = commandName + " could not be executed : " + ex.Message;
                 MessageBox.Show(this, msg, "Command Spy", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -444,7 +444,7 @@ namespace CalteBex.Gadgets.CommandSpy
             }
             catch (Exception ex)
             {
-                SELogging.HandleException(SEExceptionPolicy.LogAndNotify, ex);
+                SELogging.HandleException(SEExceptionPolicy.UnexpectedException, ex);
 
                 string msg = "Unable to report command bindings : " + ex.Message;
                 MessageBox.Show(this, msg, "Command Spy", MessageBoxButtons.OK, MessageBoxIcon.Error);

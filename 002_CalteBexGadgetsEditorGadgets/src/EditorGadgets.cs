@@ -144,7 +144,7 @@ namespace CalteBex.Gadgets.EditorGadgets
             }
             catch (Exception ex)
             {
-                CalteBex.Logging.SELogging.HandleException(Logging.SEExceptionPolicy.NotifyAndContinue, ex);
+                CalteBex.Logging.SELogging.HandleException(Logging.SEExceptionPolicy.UnexpectedException, ex);
             }
         }
 

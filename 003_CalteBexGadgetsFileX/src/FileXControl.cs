@@ -760,7 +760,7 @@ namespace CalteBex.Gadgets.FileX
             }
             catch (Exception ex)
             {
-                SELogging.HandleException(SEExceptionPolicy.HandleErrorAndContinue, ex);
+                SELogging.HandleException(SEExceptionPolicy.ExpectedException, ex);
             }
             finally
             {
@@ -788,7 +788,7 @@ namespace CalteBex.Gadgets.FileX
             }
             catch (Exception ex)
             {
-                SELogging.HandleException(SEExceptionPolicy.HandleErrorAndContinue, ex);
+                SELogging.HandleException(SEExceptionPolicy.ExpectedException, ex);
             }
             finally
             {

@@ -62,7 +62,7 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
 
 		// Log the entering
 		CalteBex.Logging.SELogging.Write("Entering constructor for Data Object Analyzer",
-			CalteBex.Logging.SELoggingPriority.Informational);
+			CalteBex.Logging.SELoggingPriority.Information);
     }
 
 
@@ -80,7 +80,7 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
     {
 		// Log the entering
 		CalteBex.Logging.SELogging.Write("Entering Initialize for Data Object Analyzer",
-			CalteBex.Logging.SELoggingPriority.Informational);
+			CalteBex.Logging.SELoggingPriority.Information);
 
 		Debug.WriteLine(string.Format(CultureInfo.CurrentCulture, "Entering Initialize() of: {0}", this.ToString()));
 		// The base call must come before GetService is used for the command service.

@@ -19,7 +19,7 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
 
         public MyToolWindow() : base(null)
         {
-            SELogging.Write("Entering constructor of Data Object Analyzer tool window", SELoggingPriority.NORMAL);
+            SELogging.Write("Entering constructor of Data Object Analyzer tool window", SELoggingPriority.Information);
             this.Caption = IDataObjectAnalyzer.GetResourceString(108);
             this.ToolBar = new System.ComponentModel.Design.CommandID(GuidList.guidIDataObjectAnalyzerTWCmdSet, 305);
             base.BitmapResourceID = 301;

@@ -201,7 +201,7 @@ namespace CalteBex.Gadgets
             }
             catch (Exception e)
             {
-                SELogging.HandleException(SEExceptionPolicy.logAndNotify, e);
+                SELogging.HandleException(SEExceptionPolicy.UnexpectedException, e);
             }
 
             return null;
@@ -229,7 +229,7 @@ namespace CalteBex.Gadgets
             }
             catch (Exception e)
             {
-                SELogging.HandleException(SEExceptionPolicy.logAndNotify, e);
+                SELogging.HandleException(SEExceptionPolicy.UnexpectedException, e);
             }
             return null;
         }

@@ -34,7 +34,7 @@ namespace CalteBex.Gadgets
     [ProvideAutoLoad(UIContextGuids80.NoSolution)]
     [DefaultRegistryRoot("Software\\Microsoft\\VisualStudio\\8.0Exp")]
     [ProvideLoadKey("Standard", "1.0", "RocketPack Core", "CalteBex", 101)]
-    [Guid(GuidList.guidRPCorePackagePkgString)]
+    [Guid(GuidList.guidRPCorePkgString)]
     public sealed class RPCorePackage : Package, IVsInstalledProduct
     {
         private const string TOOLS_CAPTION = "Slic&kEdit";
@@ -58,7 +58,7 @@ namespace CalteBex.Gadgets
             s = Path.GetDirectoryName(s);
 
             CalteBex.Logging.SELogging.Initialize(s);
-            CalteBex.Logging.SELogging.Write("Entering constructor for RPCore", CalteBex.Logging.SELoggingPriority.LOW);
+            CalteBex.Logging.SELogging.Write("Entering constructor for RPCore", CalteBex.Logging.SELoggingPriority.Debug);
         }
 
 
@@ -67,7 +67,7 @@ namespace CalteBex.Gadgets
         protected override void Initialize()
         {
             base.Initialize();
-            CalteBex.Logging.SELogging.Write("Entering Initialize for RPCore", CalteBex.Logging.SELoggingPriority.LOW);
+            CalteBex.Logging.SELogging.Write("Entering Initialize for RPCore", CalteBex.Logging.SELoggingPriority.Debug);
 
             //do the initial menu setup async on another thread 
             //this way we avoid a deadlock when working with MenuCommandService's GlobalInvokeCommand
@@ -128,7 +128,7 @@ namespace CalteBex.Gadgets
             {
                 // Any COM failure while walking the command bars ends up here instead of escaping
                 // the background thread.
-                CalteBex.Logging.SELogging.HandleException(CalteBex.Logging.SEExceptionPolicy.NOTIFY_USER, ex);
+                CalteBex.Logging.SELogging.HandleException(CalteBex.Logging.SEExceptionPolicy.UnexpectedException, ex);
             }
         }
 
@@ -173,7 +173,7 @@ namespace CalteBex.Gadgets
                 }
                 catch (Exception ex)
                 {
-                    CalteBex.Logging.SELogging.HandleException(CalteBex.Logging.SEExceptionPolicy.NOTIFY_USER, ex);
+                    CalteBex.Logging.SELogging.HandleException(CalteBex.Logging.SEExceptionPolicy.UnexpectedException, ex);
                 }
             }
         }

@@ -10,6 +10,11 @@ using DTE80 = EnvDTE80;
 namespace CalteBex.Gadgets
 {
     /// <summary>
+    /// Receives the path of a single file.
+    /// </summary>
+    public delegate void SolutionWalkerFileEventHandler(string filePath);
+
+    /// <summary>
     /// This class provides APIs for iterating the currently loaded solution and report
     /// to the client the files of the code.  It is designed to walk the tree
     /// and send back paths/info to the client in the order that the tree is walked.  In other words,

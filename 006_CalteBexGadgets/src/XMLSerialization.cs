@@ -91,7 +91,7 @@ namespace CalteBex.Gadgets
 			catch(Exception e)
 			{
                 // On any failure the result is an empty string, after logging.
-                SELogging.HandleException(SEExceptionPolicy.logAndNotify, e);
+                SELogging.HandleException(SEExceptionPolicy.UnexpectedException, e);
 				objStr = "";
 			}
             finally
@@ -123,7 +123,7 @@ namespace CalteBex.Gadgets
 			}
 			catch(Exception e)
 			{
-                SELogging.HandleException(SEExceptionPolicy.logAndNotify, e);
+                SELogging.HandleException(SEExceptionPolicy.UnexpectedException, e);
 				// Failure yields default(T), which is null for reference types.
 				obj = default(T);
 			}
@@ -156,7 +156,7 @@ namespace CalteBex.Gadgets
 			}
 			catch(Exception e)
 			{
-                SELogging.HandleException(SEExceptionPolicy.logAndNotify, e);
+                SELogging.HandleException(SEExceptionPolicy.UnexpectedException, e);
 				ret = false;
 			}
             finally
@@ -210,7 +210,7 @@ namespace CalteBex.Gadgets
 			{
 				// Logging needs both tests to pass. An xsi:type attribute on any object, or any
 				// attribute on that expression type, is dropped silently.
-				SELogging.Write(msg, SELoggingPriority.normal);
+				SELogging.Write(msg, SELoggingPriority.Information);
 			}
 		}
 
@@ -218,14 +218,14 @@ namespace CalteBex.Gadgets
 			string msg = "Unknown XML element : " + e.Element.Name;
 			msg += ", at line " + e.LineNumber.ToString() ;
 			msg += ", for object " + e.ObjectBeingDeserialized.GetType().ToString(); 
-			SELogging.Write(msg, SELoggingPriority.normal);
+			SELogging.Write(msg, SELoggingPriority.Information);
 		}
 
 		protected virtual void OnUnreferencedObject(object sender, UnreferencedObjectEventArgs e)
 		{
 			string msg = "Unreferenced XML object : ";
 			msg += e.UnreferencedObject.GetType().ToString();
-			SELogging.Write(msg, SELoggingPriority.normal);
+			SELogging.Write(msg, SELoggingPriority.Information);
 		}
 	}
 }

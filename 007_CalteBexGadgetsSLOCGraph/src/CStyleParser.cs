@@ -141,8 +141,8 @@ namespace CalteBex.Gadgets.SLOCGraph
             }
             catch (Exception ex)
             {
-                SELogging.HandleException(SEExceptionPolicy.ContinueProcessing, ex);
-                SELogging.Write(string.Format("Could not parse {0}", this.FilePath), SELoggingPriority.Error);
+                SELogging.HandleException(SEExceptionPolicy.ExpectedException, ex);
+                SELogging.Write(string.Format("Could not parse {0}", this.FilePath), SELoggingPriority.Failure);
                 // -1 marks a file that could not be read or parsed, so listeners can tell it apart
                 // from an empty file (0).
                 numTotal = -1;

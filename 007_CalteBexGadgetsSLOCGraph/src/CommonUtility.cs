@@ -45,8 +45,8 @@ namespace CalteBex.Gadgets.SLOCGraph
                 }
                 catch (Exception ex)
                 {
-                    SELogging.HandleException(SEExceptionPolicy.ContinueProcessing, ex);
-                    SELogging.Write("Could not read or create reg key for SLOCGraph", SELoggingPriority.Error);
+                    SELogging.HandleException(SEExceptionPolicy.ExpectedException, ex);
+                    SELogging.Write("Could not read or create reg key for SLOCGraph", SELoggingPriority.Failure);
                     regKey = null;
                 }
 

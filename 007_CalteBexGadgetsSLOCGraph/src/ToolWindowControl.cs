@@ -280,8 +280,8 @@ namespace CalteBex.Gadgets.SLOCGraph
             {
                 // The scan still starts. Only the report title falls back.
                 solutionName = "[No Solution]";
-                SELogging.HandleException(SEExceptionPolicy.LogAndSuppress, ex);
-                SELogging.Write( "Solution not valid for SLOC parsing", SELoggingPriority.High );
+                SELogging.HandleException(SEExceptionPolicy.ExpectedException, ex);
+                SELogging.Write( "Solution not valid for SLOC parsing", SELoggingPriority.Warning );
             }
             _rptTitle = string.Format( "Solution {0} SLOC Report", solutionName );
             m_SolutionScanner.RunWorkerAsync( sln );

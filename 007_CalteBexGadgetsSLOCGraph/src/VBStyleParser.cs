@@ -98,8 +98,8 @@ namespace CalteBex.Gadgets.SLOCGraph
             }
             catch (Exception ex)
             {
-                SELogging.HandleException(SEExceptionPolicy.ContinueProcessing, ex);
-                SELogging.Write(string.Format("Could not parse {0}", this.FilePath), SELoggingPriority.Error);
+                SELogging.HandleException(SEExceptionPolicy.ExpectedException, ex);
+                SELogging.Write(string.Format("Could not parse {0}", this.FilePath), SELoggingPriority.Failure);
                 numTotal = -1;
             }
             finally

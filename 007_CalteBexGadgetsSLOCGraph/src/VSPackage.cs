@@ -54,14 +54,14 @@ namespace CalteBex.Gadgets.SLOCGraph
             asmPath = System.IO.Path.GetDirectoryName(asmPath);
             SELogging.Initialize(asmPath);                       
 
-            SELogging.Write("Entering constructor for SLOC Report", SELoggingPriority.Verbose);
+            SELogging.Write("Entering constructor for SLOC Report", SELoggingPriority.Debug);
         }
         
         protected override void Initialize()
         {
             base.Initialize();            
             // Add a command to the Tools menu:
-            SELogging.Write("Entering Initialize for SLOC Report", SELoggingPriority.Verbose);
+            SELogging.Write("Entering Initialize for SLOC Report", SELoggingPriority.Debug);
             // If the menu service is unavailable, no commands are registered and the menu items do
             // nothing.
             OleMenuCommandService mcs = GetService(typeof(IMenuCommandService)) as OleMenuCommandService;
@@ -150,7 +150,7 @@ namespace CalteBex.Gadgets.SLOCGraph
             }
             catch (Exception ex)
             {
-                SELogging.HandleException(SEExceptionPolicy.ContinueProcessing, ex);
+                SELogging.HandleException(SEExceptionPolicy.ExpectedException, ex);
 
                 String msg = "Error generating SLOC report : " + ex.Message;
                 System.Windows.Forms.MessageBox.Show(msg, "SLOC Report", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);                
@@ -196,7 +196,7 @@ namespace CalteBex.Gadgets.SLOCGraph
             }
             catch (Exception ex)
             {
-                SELogging.HandleException(SEExceptionPolicy.ContinueProcessing, ex);
+                SELogging.HandleException(SEExceptionPolicy.ExpectedException, ex);
 
                 String msg = "Error generating SLOC report : " + ex.Message;
                 System.Windows.Forms.MessageBox.Show(msg, "SLOC Report", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);                

@@ -122,7 +122,7 @@ namespace CalteBex.SubclassedEditor.Renderers
 			}
 			catch (Exception ex)
 			{
-				SELogging.HandleException(SEExceptionPolicy.LogAndContinue, ex);
+				SELogging.HandleException(SEExceptionPolicy.ExpectedException, ex);
 				// After a drawing failure animation stops for good and only the current frame is
 				// drawn.
 				m_frameCount = 0;

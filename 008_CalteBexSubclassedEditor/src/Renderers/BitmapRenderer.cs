@@ -28,7 +28,7 @@ namespace CalteBex.SubclassedEditor.Renderers
 			}
 			catch (Exception e)
 			{
-				SELogging.HandleException(SEExceptionPolicy.LogAndContinue, e);
+				SELogging.HandleException(SEExceptionPolicy.ExpectedException, e);
 				// After a failed load the bitmap stays null, so IsEnabled is false, Render draws
 				// nothing, and Dispose skips it.
 				m_bitmap = null;

@@ -52,7 +52,7 @@ namespace CalteBex.SubclassedEditor.Renderers
 			}
 			catch (Exception ex)
 			{
-				SELogging.HandleException(SEExceptionPolicy.LogAndContinue, ex);
+				SELogging.HandleException(SEExceptionPolicy.ExpectedException, ex);
 				// If extents cannot be read, the guide is disabled instead of using missing tab
 				// size data.
 				m_isEnabled = false;
