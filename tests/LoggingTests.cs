@@ -65,10 +65,21 @@ namespace CalteBex.Gadgets.Tests
         [Fact]
         public void DebugTraceListenerQueuesWhileThereIsNoDte()
         {
+            // no host: the global services are those of no IDE while the listener writes
+            FieldInfo global = typeof(Microsoft.VisualStudio.Shell.Package).GetField("s_globalProvider", BindingFlags.NonPublic | BindingFlags.Static);
+            object host = global.GetValue(null);
+            global.SetValue(null, null);
             var listener = new DebugTraceListener { Formatter = new TextFormatter("<{message}>") };
-            listener.Write("a");
-            listener.TraceData(null, "", TraceEventType.Information, 0, new LogEntry("b", "Output", 1, 0, TraceEventType.Information, "", null));
-            listener.TraceData(null, "", TraceEventType.Information, 0, 42);
+            try
+            {
+                listener.Write("a");
+                listener.TraceData(null, "", TraceEventType.Information, 0, new LogEntry("b", "Output", 1, 0, TraceEventType.Information, "", null));
+                listener.TraceData(null, "", TraceEventType.Information, 0, 42);
+            }
+            finally
+            {
+                global.SetValue(null, host);
+            }
 
             var queue = (List<string>)typeof(DebugTraceListener)
                 .GetField("m_msgQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(listener);

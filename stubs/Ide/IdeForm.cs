@@ -58,6 +58,7 @@ namespace CalteBex.Ide
             AddService(typeof(SVsUIShell), ComProxy.Wrap<IVsUIShell>(Shell));
             AddService(typeof(SVsResourceManager), ComProxy.Wrap<IVsResourceManager>(new ResourceManagerImpl(this)));
             AddService(typeof(SVsShell), ComProxy.Wrap<IVsShell>(new VsShellImpl(this)));
+            AddService(typeof(IVsShell), GetHostService(typeof(SVsShell)));
             AddService(typeof(SVsStatusbar), ComProxy.Wrap<IVsStatusbar>(new StatusbarImpl(this)));
             AddService(typeof(Microsoft.VisualStudio.TextManager.Interop.SVsTextManager), ComProxy.Wrap<Microsoft.VisualStudio.TextManager.Interop.IVsTextManager>(new TextManagerImpl(this)));
             AddOwnCommands();

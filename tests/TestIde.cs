@@ -1,0 +1,87 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using CalteBex.Ide;
+
+namespace CalteBex.Gadgets.Tests
+{
+    /// <summary>
+    /// The stand-in IDE, started once for the whole test run on a UI thread of its own with every
+    /// package of bin/ loaded, as the program starts it. Tests act on it through Ui (Invoke) and Post
+    /// (BeginInvoke, for commands that open a modal dialog).
+    /// </summary>
+    public static class TestIde
+    {
+        static IdeForm s_ide;
+        static readonly object s_lock = new object();
+
+        public static IdeForm Ide
+        {
+            get
+            {
+                lock (s_lock)
+                {
+                    if (s_ide == null)
+                    {
+                        var ready = new ManualResetEvent(false);
+                        var thread = new Thread(() =>
+                        {
+                            var ide = new IdeForm();
+                            ide.Load += (s, e) => ready.Set();
+                            ide.LoadPackages();
+                            s_ide = ide;
+                            Application.Run(ide);
+                        });
+                        thread.SetApartmentState(ApartmentState.STA);
+                        thread.IsBackground = true;
+                        thread.Start();
+                        ready.WaitOne(30000);
+                    }
+                    return s_ide;
+                }
+            }
+        }
+
+        public static T Ui<T>(Func<T> func)
+        {
+            return (T)Ide.Invoke(func);
+        }
+
+        public static void Ui(Action action)
+        {
+            Ide.Invoke(action);
+        }
+
+        public static void Post(Action action)
+        {
+            Ide.BeginInvoke(action);
+        }
+
+        /// <summary>Waits, letting the IDE run, until the condition holds on its UI thread.</summary>
+        public static void WaitUntil(Func<bool> condition, int timeoutMs = 15000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+            while (!Ui(condition))
+            {
+                if (DateTime.Now > end)
+                    throw new TimeoutException("The IDE did not get there in time.");
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>Waits for a dialog (a form other than the main window) and returns it.</summary>
+        public static Form WaitForDialog(Func<Form, bool> match = null)
+        {
+            Form found = null;
+            WaitUntil(() => (found = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != s_ide && f.Visible && (match == null || match(f)))) != null);
+            return found;
+        }
+
+        /// <summary>Runs a command by its DTE name and waits until the IDE is idle again.</summary>
+        public static void Execute(string name, string args = "")
+        {
+            Ui(() => Ide.Dte.ExecuteCommand(name, args));
+        }
+    }
+}
