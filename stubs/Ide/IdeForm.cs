@@ -64,6 +64,9 @@ namespace CalteBex.Ide
             AddOwnCommands();
             InitSolutionExplorer();
             FormClosing += (s, e) => ClosePackages();
+            Win32Bridge.Register(this);
+            ClipboardChanged += (s, e) => Win32Bridge.NotifyClipboardViewer();
+            Activated += (s, e) => WatchClipboard();
         }
 
         public CommandTable Commands { get; private set; }
@@ -235,8 +238,29 @@ namespace CalteBex.Ide
 
         public void OnClipboardChanged()
         {
+            m_clipboardSeen = null;
             if (ClipboardChanged != null)
                 ClipboardChanged(this, EventArgs.Empty);
+        }
+
+        string m_clipboardSeen;
+
+        /// <summary>On activation: a clipboard changed meanwhile by another program counts as a change.</summary>
+        void WatchClipboard()
+        {
+            string now;
+            try
+            {
+                IDataObject data = Clipboard.GetDataObject();
+                now = data == null ? "" : string.Join("|", data.GetFormats()) + (data.GetDataPresent(DataFormats.Text) ? (string)data.GetData(DataFormats.Text) : "");
+            }
+            catch (System.Runtime.InteropServices.ExternalException)
+            {
+                return;
+            }
+            if (m_clipboardSeen != null && now != m_clipboardSeen)
+                OnClipboardChanged();
+            m_clipboardSeen = now;
         }
 
         void OpenProjectCommand()
