@@ -311,7 +311,7 @@ namespace CalteBex.Ide
                 button.Checked = (flags & (uint)OLECMDF.OLECMDF_LATCHED) != 0;
         }
 
-        /// <summary>The toolbar of a tool window: one button per command of the toolbar's groups.</summary>
+        /// <summary>The toolbar of a tool window: one button per command of the toolbar's groups; their status is asked once the frame shows.</summary>
         public ToolStrip BuildToolbar(CommandID toolbar, IOleCommandTarget target)
         {
             var strip = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden, Tag = target };
@@ -326,7 +326,6 @@ namespace CalteBex.Ide
                 button.Click += (s, e) => Execute(((CommandItem)((ToolStripItem)s).Tag).Guid, ((CommandItem)((ToolStripItem)s).Tag).Id, null, target);
                 strip.Items.Add(button);
             }
-            RefreshItems(strip.Items, target);
             return strip;
         }
 

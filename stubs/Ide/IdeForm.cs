@@ -67,6 +67,7 @@ namespace CalteBex.Ide
             Win32Bridge.Register(this);
             ClipboardChanged += (s, e) => Win32Bridge.NotifyClipboardViewer();
             Activated += (s, e) => WatchClipboard();
+            Application.Idle += UpdateCommandUIOnIdle;
         }
 
         public CommandTable Commands { get; private set; }
