@@ -296,7 +296,13 @@ namespace CalteBex.Ide
 
         public void HidePage(TabPage page)
         {
-            Ui(() => m_tabs.TabPages.Remove(page));
+            Ui(() =>
+            {
+                // Mono's TabControl fails to remove the page that holds the focus.
+                if (page.ContainsFocus)
+                    m_tabs.Focus();
+                m_tabs.TabPages.Remove(page);
+            });
         }
 
         #endregion
