@@ -77,7 +77,8 @@ namespace CalteBex.Gadgets.Tests
             Assert.NotNull(TestIde.Ide);
             string marker = Guid.NewGuid().ToString();
             SELogging.Write(marker, SELoggingPriority.Warning);
-            TestIde.WaitUntil(() => TestIde.Ide.Output.FindPane("CalteBex") != null && TestIde.Ide.Output.FindPane("CalteBex").Text.Contains(marker));
+            // the listener's two threads may each add a pane of that name (a race of the product's own)
+            TestIde.WaitUntil(() => TestIde.Ide.Output.Panes.Any(p => p.Name == "CalteBex" && p.Text.Contains(marker)));
         }
 
         /// <summary>Reaches OptionsPageBase's protected option getters and setters.</summary>

@@ -6,10 +6,21 @@ using System.IO;
 namespace Microsoft.Practices.EnterpriseLibrary.Logging.TraceListeners
 {
     /// <summary>
-    /// Attributes (from TraceListener) holds the extra attributes of the listener's config entry.
+    /// Attributes (from TraceListener) holds the extra attributes of the listener's config entry, set
+    /// before the derived listener's constructor runs.
     /// </summary>
     public abstract class CustomTraceListener : TraceListener
     {
+        [System.ThreadStatic]
+        internal static System.Collections.Generic.Dictionary<string, string> ConstructionAttributes;
+
+        protected CustomTraceListener()
+        {
+            if (ConstructionAttributes != null)
+                foreach (var attribute in ConstructionAttributes)
+                    Attributes[attribute.Key] = attribute.Value;
+        }
+
         public ILogFormatter Formatter { get; set; }
     }
 

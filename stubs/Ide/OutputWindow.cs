@@ -29,6 +29,11 @@ namespace CalteBex.Ide
 
         public OutputWindowPanes OutputWindowPanes { get { return ComProxy.Wrap<OutputWindowPanes>(new PanesImpl(this)); } }
 
+        public IEnumerable<OutputPaneImpl> Panes
+        {
+            get { lock (m_panes) return m_panes.ToList(); }
+        }
+
         public OutputPaneImpl FindPane(string name)
         {
             lock (m_panes)

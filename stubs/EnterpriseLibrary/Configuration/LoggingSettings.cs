@@ -59,9 +59,17 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging.Configuration
             }
             else
             {
-                listener = (CustomTraceListener)Activator.CreateInstance(type);
-                foreach (XAttribute a in element.Attributes().Where(a => !s_ownAttributes.Contains(a.Name.LocalName)))
-                    listener.Attributes[a.Name.LocalName] = a.Value;
+                // the attributes are there from the listener's construction on
+                CustomTraceListener.ConstructionAttributes = element.Attributes().Where(a => !s_ownAttributes.Contains(a.Name.LocalName))
+                    .ToDictionary(a => a.Name.LocalName, a => a.Value);
+                try
+                {
+                    listener = (CustomTraceListener)Activator.CreateInstance(type);
+                }
+                finally
+                {
+                    CustomTraceListener.ConstructionAttributes = null;
+                }
             }
 
             listener.Name = ConfigXml.Required(element, "name");
