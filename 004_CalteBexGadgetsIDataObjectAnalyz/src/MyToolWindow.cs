@@ -4,7 +4,6 @@ using Microsoft.VisualStudio.Shell;
 using System.Windows.Forms;
 using System.ComponentModel.Design;
 using CalteBex.Logging;
-using CalteBex.Package;
 
 namespace CalteBex.Gadgets.IDataObjectAnalyzer
 {

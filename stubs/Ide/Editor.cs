@@ -44,11 +44,11 @@ namespace CalteBex.Ide
         }
 
         /// <summary>A new document with no file behind it yet.</summary>
-        public EditorDocument NewDocument(string name)
+        public EditorDocument NewDocument(string name, string text = "")
         {
             return Ui(() =>
             {
-                EditorDocument document = AddDocument(new EditorDocument(this, Path.Combine(Path.GetTempPath(), name), name, ""));
+                EditorDocument document = AddDocument(new EditorDocument(this, Path.Combine(Path.GetTempPath(), name), name, text));
                 document.Show();
                 return document;
             });
@@ -265,7 +265,7 @@ namespace CalteBex.Ide
 
         public Window NewFile(string Item, string Name, string ViewKind)
         {
-            return m_ide.NewDocument(Name).Window;
+            return m_ide.NewDocument(Name, ItemTemplates.Text(Item, Name)).Window;
         }
     }
 }

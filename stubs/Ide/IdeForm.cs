@@ -295,7 +295,13 @@ namespace CalteBex.Ide
 
         public void HidePage(TabPage page)
         {
-            Ui(() => m_tabs.TabPages.Remove(page));
+            Ui(() =>
+            {
+                // Mono's TabControl fails when the page taken away holds the focus: move it out first.
+                if (FocusedControl != null && page.Contains(FocusedControl))
+                    m_tabs.Focus();
+                m_tabs.TabPages.Remove(page);
+            });
         }
 
         #endregion

@@ -190,7 +190,7 @@ namespace CalteBex.Ide
     }
 
     /// <summary>A project read from its project file, or a solution folder.</summary>
-    public class ProjectImpl
+    public partial class ProjectImpl
     {
         readonly IdeForm m_ide;
 
@@ -286,7 +286,7 @@ namespace CalteBex.Ide
     }
 
     /// <summary>A file or folder of a project, or a project nested in a solution folder.</summary>
-    public class ProjectItemImpl
+    public partial class ProjectItemImpl
     {
         public ProjectItemImpl(ProjectImpl project, string name, string fullPath)
         {

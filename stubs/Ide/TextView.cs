@@ -143,10 +143,14 @@ namespace CalteBex.Ide
             return VSConstants.S_OK;
         }
 
-        /// <summary>Replaces the text between two points with iNewLen characters at pszText.</summary>
+        /// <summary>
+        /// Replaces the text between two points with iNewLen characters at pszText, a string in the
+        /// platform's own form (as Marshal.StringToHGlobalAuto writes it: UTF-16 on Windows, UTF-8 here).
+        /// </summary>
         public int ReplaceLines(int iStartLine, int iStartIndex, int iEndLine, int iEndIndex, IntPtr pszText, int iNewLen, TextSpan[] pChangedSpan)
         {
-            string text = pszText == IntPtr.Zero ? "" : Marshal.PtrToStringUni(pszText, iNewLen);
+            string text = pszText == IntPtr.Zero ? "" : Marshal.PtrToStringAuto(pszText);
+            text = text.Substring(0, Math.Min(iNewLen, text.Length));
             Replace(Position(iStartLine, iStartIndex), Position(iEndLine, iEndIndex), text);
             return VSConstants.S_OK;
         }

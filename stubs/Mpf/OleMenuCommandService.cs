@@ -9,6 +9,17 @@ namespace Microsoft.VisualStudio.Shell
     {
         public OleMenuCommandService(System.IServiceProvider serviceProvider) : base(serviceProvider) { }
 
+        /// <summary>Shows a context menu of the command tables through IVsUIShell; its commands come back here.</summary>
+        public override void ShowContextMenu(CommandID menuID, int x, int y)
+        {
+            var shell = (Microsoft.VisualStudio.Shell.Interop.IVsUIShell)GetService(typeof(Microsoft.VisualStudio.Shell.Interop.SVsUIShell));
+            if (shell == null)
+                return;
+            Guid guid = menuID.Guid;
+            var points = new[] { new Microsoft.VisualStudio.Shell.Interop.POINTS { x = (short)x, y = (short)y } };
+            ErrorHandler.ThrowOnFailure(shell.ShowContextMenu(0, ref guid, menuID.ID, points, this));
+        }
+
         public int QueryStatus(ref Guid pguidCmdGroup, uint cCmds, OLECMD[] prgCmds, IntPtr pCmdText)
         {
             for (int i = 0; i < cCmds; i++)
