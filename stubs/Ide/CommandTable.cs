@@ -220,7 +220,8 @@ namespace CalteBex.Ide
             if (!done)
             {
                 MenuCommand command = FindMenuCommand(guid, id, item == null ? null : item.Owner);
-                if (command != null && command.Enabled)
+                // As Visual Studio, ask the command's status (its BeforeQueryStatus) before running it.
+                if (command != null && (command.OleStatus & (int)OLECMDF.OLECMDF_ENABLED) != 0)
                 {
                     command.Invoke(arg);
                     done = true;

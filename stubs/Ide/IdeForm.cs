@@ -67,6 +67,10 @@ namespace CalteBex.Ide
             Win32Bridge.Register(this);
             ClipboardChanged += (s, e) => Win32Bridge.NotifyClipboardViewer();
             Activated += (s, e) => WatchClipboard();
+            Application.Idle += (s, e) => UpdateShownToolbars();
+            // The window is made now, on the thread that runs it: package code that calls in from a
+            // worker thread while the packages load (RPCorePackage.InitMenu) must be marshalled here.
+            CreateHandle();
         }
 
         public CommandTable Commands { get; private set; }
