@@ -712,7 +712,7 @@ namespace CalteBex.Gadgets.SLOCGraph
             labelFont.Border.IsVisible = false;
 
             PieItem curveItem = pane.AddPieSlice(value, startColor, endColor, .3F, .05, name);
-            curveItem.Border.PenWidth = 2;
+            curveItem.Border.Width = 2;
             
             curveItem.LabelType = PieLabelType.Name_Value_Percent;
             curveItem.Label.FontSpec = labelFont;
