@@ -15,6 +15,7 @@ namespace CalteBex.Gadgets.Tests
     {
         static IdeForm s_ide;
         static readonly object s_lock = new object();
+        static readonly SynchronizationContext s_uiContext = new UiContext();
 
         public static IdeForm Ide
         {
@@ -25,8 +26,10 @@ namespace CalteBex.Gadgets.Tests
                     if (s_ide == null)
                     {
                         var ready = new ManualResetEvent(false);
+                        WindowsFormsSynchronizationContext.AutoInstall = false;
                         var thread = new Thread(() =>
                         {
+                            SynchronizationContext.SetSynchronizationContext(s_uiContext);
                             var ide = new IdeForm();
                             ide.Load += (s, e) => ready.Set();
                             ide.LoadPackages();
@@ -45,17 +48,41 @@ namespace CalteBex.Gadgets.Tests
 
         public static T Ui<T>(Func<T> func)
         {
-            return (T)Ide.Invoke(func);
+            T result = default(T);
+            Ide.Invoke(OnUi(() => result = func()));
+            return result;
         }
 
         public static void Ui(Action action)
         {
-            Ide.Invoke(action);
+            Ide.Invoke(OnUi(action));
         }
 
         public static void Post(Action action)
         {
-            Ide.BeginInvoke(action);
+            Ide.BeginInvoke(OnUi(action));
+        }
+
+        /// <summary>
+        /// Mono runs an Invoke'd delegate under the caller's SynchronizationContext (the test's), and its
+        /// WindowsFormsSynchronizationContext posts to the thread that made the first control (a test's, when a
+        /// test made one before the IDE): the UI thread keeps a context of its own (not replaced by Mono, AutoInstall
+        /// off), so that a BackgroundWorker started there completes on the UI thread, as in Visual Studio.
+        /// </summary>
+        static Action OnUi(Action action)
+        {
+            return () =>
+            {
+                SynchronizationContext.SetSynchronizationContext(s_uiContext);
+                action();
+            };
+        }
+
+        sealed class UiContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { Ide.BeginInvoke(d, state); }
+            public override void Send(SendOrPostCallback d, object state) { Ide.Invoke(d, state); }
+            public override SynchronizationContext CreateCopy() { return this; }
         }
 
         /// <summary>Waits, letting the IDE run, until the condition holds on its UI thread.</summary>

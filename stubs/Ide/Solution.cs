@@ -38,6 +38,14 @@ namespace CalteBex.Ide
                     OpenDocument(item.FullPath);
             };
             AddService(typeof(SVsShellMonitorSelection), ComProxy.Wrap<IVsMonitorSelection>(new MonitorSelectionImpl(this)));
+            Commands.AddOwn("Button", CommandTable.GuidVSStd97, (int)VSConstants.VSStd97CmdID.CloseSolution, "Close Solution", "File.CloseSolution", CommandTable.GuidSHLMainMenu, CommandTable.ShellIds["IDM_VS_MENU_FILE"], CloseSolution);
+        }
+
+        /// <summary>Closes the open solution and empties Solution Explorer.</summary>
+        public void CloseSolution()
+        {
+            Solution = null;
+            Ui(() => m_solutionTree.Nodes.Clear());
         }
 
         /// <summary>Opens a solution, or a lone project file as a solution of one project.</summary>
