@@ -38,13 +38,13 @@ namespace CalteBex.Gadgets.FileX
                 int hr = 0;
                 switch (nCmdID)
                 {
-                    case PkgCmdIDList.cmdidViewDetails:
+                    case PkgCmdIDList.cmdidShowDetailView:
                         ViewModeDetails = true;
                         break;
-                    case PkgCmdIDList.cmdidViewIcons:
+                    case PkgCmdIDList.cmdidShowIconView:
                         ViewModeIcon = true;
                         break;
-                    case PkgCmdIDList.cmdidViewList:
+                    case PkgCmdIDList.cmdidShowListView:
                         ViewModeList = true;
                         break;
                     case PkgCmdIDList.cmdidRefresh:
@@ -68,32 +68,32 @@ namespace CalteBex.Gadgets.FileX
                 int hr = 0;
                 // Only the first entry of prgCmds is answered; cCmds is not read.
                 uint cmd = prgCmds[0].cmdID;
-                uint sts = (uint)Constants.OLECMDF_SUPPORTED;
+                uint sts = (uint)OLECMDF.OLECMDF_SUPPORTED;
                 switch (cmd)
                 {
                     case PkgCmdIDList.cmdidNavTo:
-                        sts |= (uint)Constants.OLECMDF_ENABLED;
+                        sts |= (uint)OLECMDF.OLECMDF_ENABLED;
                         break;
-                    case PkgCmdIDList.cmdidViewDetails:
-                        sts |= (uint)Constants.OLECMDF_ENABLED;
+                    case PkgCmdIDList.cmdidShowDetailView:
+                        sts |= (uint)OLECMDF.OLECMDF_ENABLED;
                         // LATCHED shows a check on the view command matching the current mode.
                         if (ViewModeDetails)
                         {
-                            sts |= (uint)Constants.OLECMDF_LATCHED;
+                            sts |= (uint)OLECMDF.OLECMDF_LATCHED;
                         }
                         break;
-                    case PkgCmdIDList.cmdidViewIcons:
-                        sts |= (uint)Constants.OLECMDF_ENABLED;
+                    case PkgCmdIDList.cmdidShowIconView:
+                        sts |= (uint)OLECMDF.OLECMDF_ENABLED;
                         if (ViewModeIcon)
                         {
-                            sts |= (uint)Constants.OLECMDF_LATCHED;
+                            sts |= (uint)OLECMDF.OLECMDF_LATCHED;
                         }
                         break;
-                    case PkgCmdIDList.cmdidViewList:
-                        sts |= (uint)Constants.OLECMDF_ENABLED;
+                    case PkgCmdIDList.cmdidShowListView:
+                        sts |= (uint)OLECMDF.OLECMDF_ENABLED;
                         if (ViewModeList)
                         {
-                            sts |= (uint)Constants.OLECMDF_LATCHED;
+                            sts |= (uint)OLECMDF.OLECMDF_LATCHED;
                         }
                         break;
                     case PkgCmdIDList.cmdidRefresh:
@@ -104,7 +104,7 @@ namespace CalteBex.Gadgets.FileX
                             DirectoryInfo di = m_directoryTree.SelectedNode.Tag as DirectoryInfo;
                             if (di != null)
                             {
-                                sts |= (uint)Constants.OLECMDF_ENABLED;
+                                sts |= (uint)OLECMDF.OLECMDF_ENABLED;
                             }
                         }
                         break;

@@ -17,6 +17,8 @@ namespace CalteBex.Gadgets.FileX
         public const uint cmdidShowListView = unchecked((uint)0x0201);
         public const uint cmdidShowDetailView = unchecked((uint)0x0202);
         public const uint cmdidShowIconView = unchecked((uint)0x0203);
+        public const uint cmdidRefresh = unchecked((uint)0x0204);
+        public const uint cmdidNavTo = unchecked((uint)0x0205);
 
         // files
         public const uint cmdidOpenProjAsText = unchecked((uint)0x0301);
