@@ -60,6 +60,7 @@ namespace CalteBex.Ide
             AddService(typeof(SVsShell), ComProxy.Wrap<IVsShell>(new VsShellImpl(this)));
             AddService(typeof(IVsShell), GetHostService(typeof(SVsShell)));
             AddService(typeof(SVsStatusbar), ComProxy.Wrap<IVsStatusbar>(new StatusbarImpl(this)));
+            AddService(typeof(SOleComponentUIManager), ComProxy.Wrap<IOleComponentUIManager>(new ComponentUIManagerImpl(this)));
             AddService(typeof(Microsoft.VisualStudio.TextManager.Interop.SVsTextManager), ComProxy.Wrap<Microsoft.VisualStudio.TextManager.Interop.IVsTextManager>(new TextManagerImpl(this)));
             AddOwnCommands();
             InitSolutionExplorer();
@@ -67,6 +68,9 @@ namespace CalteBex.Ide
             Win32Bridge.Register(this);
             ClipboardChanged += (s, e) => Win32Bridge.NotifyClipboardViewer();
             Activated += (s, e) => WatchClipboard();
+            // The window exists from here on, so a package's thread that calls Ui before the form is shown
+            // (logging's listeners) waits for the UI thread instead of touching its controls itself.
+            CreateHandle();
         }
 
         public CommandTable Commands { get; private set; }
@@ -295,7 +299,13 @@ namespace CalteBex.Ide
 
         public void HidePage(TabPage page)
         {
-            Ui(() => m_tabs.TabPages.Remove(page));
+            Ui(() =>
+            {
+                // Mono's TabControl fails when the page that has the focus goes: the focus moves first.
+                if (page.ContainsFocus)
+                    m_tabs.Focus();
+                m_tabs.TabPages.Remove(page);
+            });
         }
 
         #endregion

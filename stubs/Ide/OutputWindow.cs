@@ -35,11 +35,17 @@ namespace CalteBex.Ide
                 return m_panes.FirstOrDefault(p => p.Name == name);
         }
 
+        /// <summary>A new pane; two writers asking for the same name at once (logging's listeners) get one.</summary>
         public OutputPaneImpl AddPane(string name)
         {
             var pane = new OutputPaneImpl(this, name);
             lock (m_panes)
+            {
+                OutputPaneImpl existing = m_panes.FirstOrDefault(p => p.Name == name);
+                if (existing != null)
+                    return existing;
                 m_panes.Add(pane);
+            }
             m_ide.Ui(() =>
             {
                 m_paneList.Items.Add(name);
