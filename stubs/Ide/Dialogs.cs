@@ -116,6 +116,8 @@ namespace CalteBex.Ide
             m_tree.AfterSelect += (s, e) => ShowPage((Page)e.Node.Tag);
             FormClosed += (s, e) =>
             {
+                // The page's view belongs to its page, which shows it again next time: not disposed with the dialog.
+                m_view.Controls.Clear();
                 foreach (Page page in m_activated.Where(p => p.DialogPage != null))
                     page.DialogPage.HostClosed();
             };

@@ -97,6 +97,7 @@ namespace CalteBex.Ide
         /// <summary>Runs the action on the UI thread, as COM marshals a call from another thread.</summary>
         public void Ui(Action action)
         {
+            WaitForWindow();
             if (InvokeRequired)
                 Invoke(action);
             else
@@ -105,7 +106,24 @@ namespace CalteBex.Ide
 
         public T Ui<T>(Func<T> func)
         {
+            WaitForWindow();
             return InvokeRequired ? (T)Invoke(func) : func();
+        }
+
+        readonly System.Threading.Thread m_uiThread = System.Threading.Thread.CurrentThread;
+        readonly System.Threading.ManualResetEvent m_windowCreated = new System.Threading.ManualResetEvent(false);
+
+        /// <summary>A call from another thread before the window exists (packages start threads while they load) waits for it.</summary>
+        void WaitForWindow()
+        {
+            if (!IsHandleCreated && System.Threading.Thread.CurrentThread != m_uiThread)
+                m_windowCreated.WaitOne();
+        }
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            m_windowCreated.Set();
         }
 
         #region Packages
@@ -295,7 +313,14 @@ namespace CalteBex.Ide
 
         public void HidePage(TabPage page)
         {
-            Ui(() => m_tabs.TabPages.Remove(page));
+            Ui(() =>
+            {
+                // Mono's TabControl fails when the last page leaves while it is its container's active control.
+                IContainerControl container = m_tabs.GetContainerControl();
+                if (container != null && container.ActiveControl != null && page.Contains(container.ActiveControl))
+                    container.ActiveControl = m_tabs;
+                m_tabs.TabPages.Remove(page);
+            });
         }
 
         #endregion

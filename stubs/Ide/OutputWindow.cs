@@ -35,11 +35,18 @@ namespace CalteBex.Ide
                 return m_panes.FirstOrDefault(p => p.Name == name);
         }
 
+        /// <summary>One pane per name: writers adding the same pane at once (logging threads do) share it.</summary>
         public OutputPaneImpl AddPane(string name)
         {
-            var pane = new OutputPaneImpl(this, name);
+            OutputPaneImpl pane;
             lock (m_panes)
+            {
+                pane = m_panes.FirstOrDefault(p => p.Name == name);
+                if (pane != null)
+                    return pane;
+                pane = new OutputPaneImpl(this, name);
                 m_panes.Add(pane);
+            }
             m_ide.Ui(() =>
             {
                 m_paneList.Items.Add(name);

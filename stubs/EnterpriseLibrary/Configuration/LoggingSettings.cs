@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Xml.Linq;
 using Microsoft.Practices.EnterpriseLibrary.Common.Configuration;
 using Microsoft.Practices.EnterpriseLibrary.Logging.TraceListeners;
@@ -59,9 +60,12 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging.Configuration
             }
             else
             {
-                listener = (CustomTraceListener)Activator.CreateInstance(type);
+                // The attributes are in place before the constructor runs: a listener may start a thread
+                // there that reads them (TraceListener.Attributes is not safe to fill meanwhile).
+                listener = (CustomTraceListener)FormatterServices.GetUninitializedObject(type);
                 foreach (XAttribute a in element.Attributes().Where(a => !s_ownAttributes.Contains(a.Name.LocalName)))
                     listener.Attributes[a.Name.LocalName] = a.Value;
+                type.GetConstructor(Type.EmptyTypes).Invoke(listener, null);
             }
 
             listener.Name = ConfigXml.Required(element, "name");
