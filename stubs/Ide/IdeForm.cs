@@ -61,6 +61,7 @@ namespace CalteBex.Ide
             AddService(typeof(IVsShell), GetHostService(typeof(SVsShell)));
             AddService(typeof(SVsStatusbar), ComProxy.Wrap<IVsStatusbar>(new StatusbarImpl(this)));
             AddService(typeof(Microsoft.VisualStudio.TextManager.Interop.SVsTextManager), ComProxy.Wrap<Microsoft.VisualStudio.TextManager.Interop.IVsTextManager>(new TextManagerImpl(this)));
+            InitRunningDocuments();
             AddOwnCommands();
             InitSolutionExplorer();
             FormClosing += (s, e) => ClosePackages();

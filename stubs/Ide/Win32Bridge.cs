@@ -58,8 +58,31 @@ namespace CalteBex.Ide
                     Point screen = (Point)s_ui.Invoke((Func<Point>)(() => control.PointToScreen(new Point(xy[0], xy[1]))));
                     Marshal.Copy(new[] { screen.X, screen.Y }, 0, msg, 2);
                     return (IntPtr)1;
+                case 4:
+                    return Invalidate(hwnd, msg) ? (IntPtr)1 : IntPtr.Zero;
             }
             return IntPtr.Zero;
+        }
+
+        /// <summary>InvalidateRect: the window repaints the area (all of its client area for no rect); at once on the
+        /// UI thread (so a paint under way covers it), else queued there.</summary>
+        static bool Invalidate(IntPtr hwnd, IntPtr rect)
+        {
+            Control control = Control.FromHandle(hwnd);
+            if (control == null)
+                return false;
+            Rectangle area = control.ClientRectangle;
+            if (rect != IntPtr.Zero)
+            {
+                int[] ltrb = new int[4];
+                Marshal.Copy(rect, ltrb, 0, 4);
+                area = Rectangle.FromLTRB(ltrb[0], ltrb[1], ltrb[2], ltrb[3]);
+            }
+            if (s_ui.InvokeRequired)
+                s_ui.BeginInvoke((Action)(() => control.Invalidate(area)));
+            else
+                control.Invalidate(area);
+            return true;
         }
 
         /// <summary>Sends a message to a window's procedure, on the UI thread.</summary>
@@ -67,6 +90,11 @@ namespace CalteBex.Ide
         {
             if (s_ui.InvokeRequired)
                 return (IntPtr)s_ui.Invoke((Func<IntPtr>)(() => Deliver(hwnd, msg, wparam, lparam)));
+            // A Windows control takes a button-down message's button from the message; Mono's reads the
+            // button state (MK_LBUTTON, MK_RBUTTON, MK_MBUTTON) in wParam, so it is set there.
+            int button = Array.IndexOf(new[] { 0x0201, 0x0204, 0x0207 }, msg);
+            if (button >= 0)
+                wparam = (IntPtr)((long)wparam | new[] { 0x01, 0x02, 0x10 }[button]);
             Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
             Type msgType = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
             MethodInfo send = xplat.GetMethod("SendMessage", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public, null,

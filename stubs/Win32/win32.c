@@ -6,7 +6,7 @@
  * Windows keeps it: the IDE asks for its first window to tell it the clipboard changed. */
 #include <stdint.h>
 
-enum { HOST_SEND = 1, HOST_POST = 2, HOST_CLIENT_TO_SCREEN = 3 };
+enum { HOST_SEND = 1, HOST_POST = 2, HOST_CLIENT_TO_SCREEN = 3, HOST_INVALIDATE = 4 };
 enum { WM_CHANGECBCHAIN = 0x030D };
 
 typedef intptr_t (*host_callback)(int op, intptr_t hwnd, intptr_t msg, intptr_t wparam, intptr_t lparam);
@@ -54,6 +54,9 @@ int ChangeClipboardChain(intptr_t remove, intptr_t next)
 }
 
 int ClientToScreen(intptr_t hwnd, int32_t *point) { return (int)call_host(HOST_CLIENT_TO_SCREEN, hwnd, (intptr_t)point, 0, 0); }
+
+/* Through the IDE too. rect: left, top, right, bottom of the client area to repaint, or null for all. */
+int InvalidateRect(intptr_t hwnd, const int32_t *rect, int erase) { return (int)call_host(HOST_INVALIDATE, hwnd, (intptr_t)rect, erase, 0); }
 
 int DestroyIcon(intptr_t icon) { return 1; }
 

@@ -16,6 +16,7 @@ namespace CalteBex.SubclassedEditor.Animation
         [Description("Slow")]
         Slow,
         [Description("Very Slow")]
-        VerySlow
+        VerySlow,
+        Gadget_DefaultSpeed = Medium
     }
 }

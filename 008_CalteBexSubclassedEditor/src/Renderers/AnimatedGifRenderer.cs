@@ -57,7 +57,13 @@ namespace CalteBex.SubclassedEditor.Renderers
 					frame.BeginTimestamp = lastFrameEnd;
 					// The frame delay property holds one 4-byte delay per frame; delays of 10 and
 					// 20 give frames 0..9 and 10..29.
-					lastFrameEnd += BitConverter.ToInt32(t, i * 4);
+					// libgdiplus holds only the active frame's delay: each frame is read from itself.
+					if (t.Length < (i + 1) * 4)
+					{
+						m_bitmap.SelectActiveFrame(m_frameDimension, i);
+						t = m_bitmap.GetPropertyItem(PropertyTagFrameDelay).Value;
+					}
+					lastFrameEnd += BitConverter.ToInt32(t, t.Length < (i + 1) * 4 ? 0 : i * 4);
 
 					// End timestamp refers to 1/100th's of a second
 					frame.EndTimestamp = lastFrameEnd - 1;
