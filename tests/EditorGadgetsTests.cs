@@ -157,48 +157,44 @@ namespace CalteBex.Gadgets.Tests
         public void OptionsCommandShowsThePageFromTheRegistryAndApplyStoresEveryValue()
         {
             RegistryKey key = Key;
+            foreach (string name in key.GetValueNames())
+                key.DeleteValue(name);
+            object[] shown = null;
+            string[] speeds = null;
+            OptionsDialog.Page page = SetOptions(c =>
             {
-                foreach (string name in key.GetValueNames())
-                    key.DeleteValue(name);
-                OptionsPageControl shown = null;
-                string[] speeds = null;
-                OptionsDialog.Page page = SetOptions(c =>
-                {
-                    shown = c;
-                    Assert.True(c.ShowRulerTicks && c.LockImageLocation && !c.ShowRuler && !c.DisplayImage);
-                    Assert.Equal(Color.SteelBlue.ToArgb(), c.RulerFillColor.ToArgb());
-                    Assert.Equal(ContentAlignment.TopRight, c.ImagePosition);
-                    Assert.Equal(50, c.ImageTransparencyValue);
-                    Assert.Equal(AnimationSpeed.Medium, c.IndentationGuideSpeed);
-                    speeds = Controls(c).OfType<ComboBox>().Select(b => b.Items.Cast<object>().Select(i => i.ToString()))
-                        .First(i => i.Contains("Medium")).ToArray();
-                    c.EditorOnTop = c.EnableAnimatedGifs = c.ShowRuler = c.ShowIndentationGuide = c.AnimateIndentationGuide = true;
-                    c.AutoCopySelection = c.DisplayImage = c.TileImage = c.ImageTransparency = true;
-                    c.ShowRulerTicks = c.LockImageLocation = false;
-                    c.RulerBorderColor = Color.Red;
-                    c.RulerFillColor = Color.Green;
-                    c.IndentationGuideLineColor = Color.Blue;
-                    c.IndentationGuideSpeed = AnimationSpeed.VerySlow;
-                    c.ImageFilename = "x.png";
-                    c.ImagePosition = ContentAlignment.BottomLeft;
-                    c.ImageTransparencyValue = 30;
-                }, () => TestIde.Execute("Tools.EditorGadgetsOptions"));
+                shown = new object[] { c.ShowRulerTicks, c.LockImageLocation, c.ShowRuler, c.DisplayImage, c.RulerFillColor.ToArgb(),
+                                       c.ImagePosition, c.ImageTransparencyValue, c.IndentationGuideSpeed, key.GetValue("ShowRulerTicks") };
+                speeds = Controls(c).OfType<ComboBox>().Select(b => b.Items.Cast<object>().Select(i => i.ToString()))
+                    .First(i => i.Contains("Medium")).ToArray();
+                c.EditorOnTop = c.EnableAnimatedGifs = c.ShowRuler = c.ShowIndentationGuide = c.AnimateIndentationGuide = true;
+                c.AutoCopySelection = c.DisplayImage = c.TileImage = c.ImageTransparency = true;
+                c.ShowRulerTicks = c.LockImageLocation = false;
+                c.RulerBorderColor = Color.Red;
+                c.RulerFillColor = Color.Green;
+                c.IndentationGuideLineColor = Color.Blue;
+                c.IndentationGuideSpeed = AnimationSpeed.VerySlow;
+                c.ImageFilename = "x.png";
+                c.ImagePosition = ContentAlignment.BottomLeft;
+                c.ImageTransparencyValue = 30;
+            }, () => TestIde.Execute("Tools.EditorGadgetsOptions"));
 
-                Assert.Equal(new[] { "CalteBex", "Editor Gadgets" }, new[] { page.Category, page.Name });
-                Assert.Equal(new[] { "Very Fast", "Fast", "Medium", "Slow", "Very Slow" }, speeds);
-                foreach (string name in new[] { "EditorOnTop", "EnableAnimatedGifs", "ShowRuler", "ShowIndentationGuide", "AnimateIndentationGuide",
-                                                "AutoCopySelection", "DisplayImage", "TileImage", "ImageTransparency" })
-                    Assert.Equal("True", key.GetValue(name));
-                Assert.Equal("False", key.GetValue("ShowRulerTicks"));
-                Assert.Equal("False", key.GetValue("LockImageLocation"));
-                Assert.Equal(Color.Red.ToArgb(), key.GetValue("RulerBorderColor"));
-                Assert.Equal(Color.Green.ToArgb(), key.GetValue("RulerFillColor"));
-                Assert.Equal(Color.Blue.ToArgb(), key.GetValue("IndentationGuideLineColor"));
-                Assert.Equal((int)AnimationSpeed.VerySlow, key.GetValue("IndentationGuideSpeed"));
-                Assert.Equal("x.png", key.GetValue("ImageFilename"));
-                Assert.Equal((int)ContentAlignment.BottomLeft, key.GetValue("ImagePosition"));
-                Assert.Equal(30, key.GetValue("ImageTransparencyValue"));
-            }
+            Assert.Equal(new[] { "CalteBex", "Editor Gadgets" }, new[] { page.Category, page.Name });
+            // The defaults, written to the registry as they were first read.
+            Assert.Equal(new object[] { true, true, false, false, Color.SteelBlue.ToArgb(), ContentAlignment.TopRight, 50, AnimationSpeed.Medium, "True" }, shown);
+            Assert.Equal(new[] { "Very Fast", "Fast", "Medium", "Slow", "Very Slow" }, speeds);
+            foreach (string name in new[] { "EditorOnTop", "EnableAnimatedGifs", "ShowRuler", "ShowIndentationGuide", "AnimateIndentationGuide",
+                                            "AutoCopySelection", "DisplayImage", "TileImage", "ImageTransparency" })
+                Assert.Equal("True", key.GetValue(name));
+            Assert.Equal("False", key.GetValue("ShowRulerTicks"));
+            Assert.Equal("False", key.GetValue("LockImageLocation"));
+            Assert.Equal(Color.Red.ToArgb(), key.GetValue("RulerBorderColor"));
+            Assert.Equal(Color.Green.ToArgb(), key.GetValue("RulerFillColor"));
+            Assert.Equal(Color.Blue.ToArgb(), key.GetValue("IndentationGuideLineColor"));
+            Assert.Equal((int)AnimationSpeed.VerySlow, key.GetValue("IndentationGuideSpeed"));
+            Assert.Equal("x.png", key.GetValue("ImageFilename"));
+            Assert.Equal((int)ContentAlignment.BottomLeft, key.GetValue("ImagePosition"));
+            Assert.Equal(30, key.GetValue("ImageTransparencyValue"));
         }
 
         static IEnumerable<Control> Controls(Control control)
