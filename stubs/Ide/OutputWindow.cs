@@ -40,15 +40,16 @@ namespace CalteBex.Ide
                 return m_panes.FirstOrDefault(p => p.Name == name);
         }
 
-        /// <summary>A new pane; two writers asking for the same name at once (logging's listeners) get one.</summary>
+        /// <summary>One pane per name: writers adding the same pane at once (logging threads do) share it.</summary>
         public OutputPaneImpl AddPane(string name)
         {
-            var pane = new OutputPaneImpl(this, name);
+            OutputPaneImpl pane;
             lock (m_panes)
             {
-                OutputPaneImpl existing = m_panes.FirstOrDefault(p => p.Name == name);
-                if (existing != null)
-                    return existing;
+                pane = m_panes.FirstOrDefault(p => p.Name == name);
+                if (pane != null)
+                    return pane;
+                pane = new OutputPaneImpl(this, name);
                 m_panes.Add(pane);
             }
             m_ide.Ui(() =>
