@@ -44,10 +44,6 @@ namespace CalteBex.Gadgets.Tests
                     ext.SetValue("", "FileX.TestFile");
                 using (RegistryKey type = Registry.ClassesRoot.CreateSubKey("FileX.TestFile"))
                     type.SetValue("", "FileX test file");
-                // Mono posts the callbacks of every WindowsFormsSynchronizationContext (the control's
-                // BackgroundWorker events) to one control, made on the thread that made the first control, which
-                // may be another test's thread with no message loop: it is the IDE's, as in the IDE run as a program.
-                TestIde.Ui(() => typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, TestIde.Ide));
             }
 
             public void Dispose()

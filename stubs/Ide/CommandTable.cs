@@ -297,19 +297,28 @@ namespace CalteBex.Ide
             }
         }
 
-        static void Apply(ToolStripItem item, uint flags, string text, bool defaultInvisible)
+        /// <summary>
+        /// Shows a command's status on its item. Only what changed is set, so an update that finds
+        /// nothing new causes no repaint.
+        /// </summary>
+        public static void Apply(ToolStripItem item, uint flags, string text, bool defaultInvisible)
         {
             bool supported = (flags & (uint)OLECMDF.OLECMDF_SUPPORTED) != 0;
-            item.Visible = supported ? (flags & (uint)OLECMDF.OLECMDF_INVISIBLE) == 0 : !defaultInvisible;
-            item.Enabled = (flags & (uint)OLECMDF.OLECMDF_ENABLED) != 0;
-            if (text != null)
+            bool visible = supported ? (flags & (uint)OLECMDF.OLECMDF_INVISIBLE) == 0 : !defaultInvisible;
+            bool enabled = (flags & (uint)OLECMDF.OLECMDF_ENABLED) != 0;
+            bool latched = (flags & (uint)OLECMDF.OLECMDF_LATCHED) != 0;
+            if (item.Available != visible)
+                item.Available = visible;
+            if (item.Enabled != enabled)
+                item.Enabled = enabled;
+            if (text != null && item.Text != text)
                 item.Text = text;
             var menuItem = item as ToolStripMenuItem;
-            if (menuItem != null)
-                menuItem.Checked = (flags & (uint)OLECMDF.OLECMDF_LATCHED) != 0;
+            if (menuItem != null && menuItem.Checked != latched)
+                menuItem.Checked = latched;
             var button = item as ToolStripButton;
-            if (button != null)
-                button.Checked = (flags & (uint)OLECMDF.OLECMDF_LATCHED) != 0;
+            if (button != null && button.Checked != latched)
+                button.Checked = latched;
         }
 
         /// <summary>The toolbar of a tool window: one button per command of the toolbar's groups; their status is asked once the frame shows.</summary>

@@ -11,9 +11,8 @@ namespace CalteBex.Ide
     public partial class IdeForm
     {
         /// <summary>
-        /// Only what changed is set, so an idle update that finds nothing new causes no repaint and no
-        /// further idle; the dynamic items are left to UpdateCommandUI. A status handler that throws
-        /// counts as a failed QueryStatus: the button keeps its state.
+        /// The dynamic items are left to UpdateCommandUI. A status handler that throws counts as a
+        /// failed QueryStatus: the button keeps its state.
         /// </summary>
         void UpdateCommandUIOnIdle(object sender, EventArgs e)
         {
@@ -41,19 +40,7 @@ namespace CalteBex.Ide
                     {
                         continue;
                     }
-                    bool supported = (flags & (uint)OLECMDF.OLECMDF_SUPPORTED) != 0;
-                    bool visible = supported ? (flags & (uint)OLECMDF.OLECMDF_INVISIBLE) == 0 : !command.DefaultInvisible;
-                    bool enabled = (flags & (uint)OLECMDF.OLECMDF_ENABLED) != 0;
-                    bool latched = (flags & (uint)OLECMDF.OLECMDF_LATCHED) != 0;
-                    if (item.Available != visible)
-                        item.Available = visible;
-                    if (item.Enabled != enabled)
-                        item.Enabled = enabled;
-                    if (text != null && item.Text != text)
-                        item.Text = text;
-                    var button = item as ToolStripButton;
-                    if (button != null && button.Checked != latched)
-                        button.Checked = latched;
+                    CommandTable.Apply(item, flags, text, command.DefaultInvisible);
                 }
         }
     }
