@@ -71,7 +71,7 @@ namespace CalteBex.Gadgets.Tests
         [Fact]
         public void ShowCommandOfTheGadgetsMenuOpensTheWindowWithItsToolbar()
         {
-            TestIde.Ui(() => MenuItem("S&lickEdit", "&Command Spy").PerformClick());
+            TestIde.Ui(() => MenuItem(TestIde.CoreCaption("GADGETS_CAPTION"), "&Command Spy").PerformClick());
             Assert.Equal("Command Spy", TestIde.Ui(() => Ide.Tabs.SelectedTab.Text));
             Assert.Same(Frame.Page, TestIde.Ui(() => Ide.Tabs.SelectedTab));
             Assert.Equal(new[] { "Go to Bindings", "Execute", "Open", "Save", "Clear", "Report Bindings" },

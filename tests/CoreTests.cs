@@ -35,11 +35,11 @@ namespace CalteBex.Gadgets.Tests
         public void InitMenuHidesTheGadgetsMenuOnlyBesideTheToolsMenu()
         {
             IdeForm_Package core = new IdeForm_Package("CalteBex.Gadgets.RPCorePackage");
-            ToolStripItem gadgets = TestIde.Ui(() => TestIde.Ide.MainMenu.Items.Cast<ToolStripItem>().First(i => i.Text == "S&lickEdit"));
+            ToolStripItem gadgets = TestIde.Ui(() => TestIde.Ide.MainMenu.Items.Cast<ToolStripItem>().First(i => i.Text == TestIde.CoreCaption("GADGETS_CAPTION")));
             core.Call("InitMenu");
             Assert.True(TestIde.Ui(() => gadgets.Available));
 
-            var tools = TestIde.Ui(() => (ToolStripItem)TestIde.Ide.MainMenu.Items.Add("Slic&kEdit"));
+            var tools = TestIde.Ui(() => (ToolStripItem)TestIde.Ide.MainMenu.Items.Add(TestIde.CoreCaption("TOOLS_CAPTION")));
             try
             {
                 core.Call("InitMenu");

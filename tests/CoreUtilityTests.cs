@@ -100,11 +100,11 @@ namespace CalteBex.Gadgets.Tests
         }
 
         [Fact]
-        public void FileSizeStringParsesInPowersOf1000()
+        public void FileSizeStringParsesInPowersOf1024()
         {
             Assert.Equal(14868, FileSizeString.GetFileByteSize("14868 Bytes"));
-            Assert.Equal(2000, FileSizeString.GetFileByteSize("2 KB"));
-            Assert.Equal(1500000, FileSizeString.GetFileByteSize("1.5 MB"));
+            Assert.Equal(2048, FileSizeString.GetFileByteSize("2 KB"));
+            Assert.Equal(1572864, FileSizeString.GetFileByteSize("1.5 MB"));
             Assert.Equal(0, FileSizeString.GetFileByteSize("junk"));
         }
 

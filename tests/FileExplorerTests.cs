@@ -21,7 +21,7 @@ namespace CalteBex.Gadgets.Tests
         static string Root, Alpha, Beta;
 
         /// <summary>
-        /// root: alpha/inner, beta (no subfolders; a solution and a project), .hidden, and the files a.cs, b,
+        /// root: alpha/inner (and files of 1024 and 1040 bytes), beta (no subfolders; a solution and a project), .hidden, and the files a.cs, b,
         /// c.fxt (a type registered for the test) and .secret; the name has a space.
         /// </summary>
         public sealed class Folders : IDisposable
@@ -34,6 +34,8 @@ namespace CalteBex.Gadgets.Tests
                 Directory.CreateDirectory(Path.Combine(Alpha, "inner"));
                 Directory.CreateDirectory(Path.Combine(Root, ".hidden", "sub"));
                 Directory.CreateDirectory(Beta);
+                WriteFile(Path.Combine(Alpha, "k1024"), 1024, DateTime.Now);
+                WriteFile(Path.Combine(Alpha, "k1040"), 1040, DateTime.Now);
                 WriteFile(Path.Combine(Root, "a.cs"), 10, new DateTime(2021, 1, 15, 9, 30, 0));
                 WriteFile(Path.Combine(Root, "b"), 1536, new DateTime(2019, 12, 1, 8, 0, 0));
                 WriteFile(Path.Combine(Root, "c.fxt"), 900, new DateTime(2020, 2, 1, 17, 45, 0));
@@ -150,6 +152,11 @@ namespace CalteBex.Gadgets.Tests
             Assert.Equal(!ascending ? new[] { "b", "c.fxt", "a.cs" } : new[] { "a.cs", "c.fxt", "b" }, Names);
             Raise(List, "OnColumnClick", new ColumnClickEventArgs(0));
             Assert.Equal(!ascending ? new[] { "a.cs", "b", "c.fxt" } : new[] { "c.fxt", "b", "a.cs" }, Names);
+
+            Show(Alpha);                                                // "1024 Bytes" and "1.02 KB"
+            Raise(List, "OnColumnClick", new ColumnClickEventArgs(2));
+            string[] bytes = { "k1024", "k1040" };
+            Assert.Equal(Field<ListViewUtility>("m_listViewUtility").Ascending ? bytes : bytes.AsEnumerable().Reverse().ToArray(), Names);
         }
 
         [Fact]

@@ -175,6 +175,9 @@ namespace CalteBex.Gadgets.Tests
             Drop(Value(control), new DataObject("HTML Format", "<b>dropped</b>"));
             Assert.Equal("*HTML Format|String|14", Rows(control)[0]);
             Assert.Equal("<b>dropped</b>", ValueText(control));
+
+            Drop(List(control), new DataObject("Version", new Version(1, 2, 3, 4)));
+            Assert.StartsWith("1.2.3.4\r\nMajor: 1\r\nMinor: 2\r\nBuild: 3\r\nRevision: 4\r\n", ValueText(control));
         }
 
         [Fact]
@@ -193,7 +196,7 @@ namespace CalteBex.Gadgets.Tests
             MyControl control = Show();
             byte[] bytes = { 0, 1, 2, 254, 255 };
             Drop(List(control), new DataObject("Raw Bytes", new MemoryStream(bytes)));
-            string target = Path.Combine(Path.GetTempPath(), "ido-tests", "saved-" + Guid.NewGuid().ToString("N") + ".bin");
+            string target = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ido-tests")).FullName, "saved-" + Guid.NewGuid().ToString("N") + ".bin");
 
             TestIde.Post(() => TestIde.Ide.Dte.ExecuteCommand("IDataObjectAnalyzer.SaveData", ""));
             Form dialog = TestIde.WaitForDialog();
@@ -304,6 +307,8 @@ namespace CalteBex.Gadgets.Tests
                 Assert.Contains("        End Sub\r\n\r\n        ''' <summary>\r\n        ''' Reads the \"Raw\" format of a data object as Byte().\r\n        ''' </summary>\r\n"
                     + "        Public Shared Function GetRaw(ByVal data As System.Windows.Forms.IDataObject) As Byte()\r\n"
                     + "            Return CType(data.GetData(\"Raw\"), Byte())\r\n        End Function\r\n    End Class\r\nEnd Namespace", vb);
+
+                Assert.Contains("\t\tstatic array<Byte>^ GetRaw(System::Windows::Forms::IDataObject^ data)", Generate(Path.Combine(dir, "Handlers.h"), "namespace Demo\r\n{\r\n\tpublic ref class Handlers\r\n\t{\r\n\t};\r\n}\r\n"));
 
                 Drop(List(control), new DataObject("Bytes", new MemoryStream(new byte[] { 1, 2 })));
                 string cpp = Generate(Path.Combine(dir, "Handlers.h"), "namespace Demo\r\n{\r\n\tpublic ref class Handlers\r\n\t{\r\n\tpublic:\r\n\t\tvoid Other() {}\r\n\t};\r\n}\r\n");

@@ -110,14 +110,15 @@ namespace CalteBex.Gadgets.Tests
             Select("Module1.vb");
             Assert.Equal("SLOC Report for \r\n Module1.vb | Code=5 Comments=2 Whitespace=1 | Total lines: 8", Report("Tools.SLOCReport"));
             Select("notes.txt");
-            Assert.StartsWith("No code parser defined for that file extension. |  |", Report("Tools.SLOCReport"));
+            Assert.Equal("No code parser defined for that file extension. |  | ", Report("Tools.SLOCReport"));
         }
 
         [Fact]
         public void WithoutASolutionTheChartSaysThereIsNothingToScan()
         {
+            Report("Tools.FullSLOCReport");
             TestIde.Execute("File.CloseSolution");
-            Assert.StartsWith("No code files found to scan |  |", Report("Tools.FullSLOCReport"));
+            Assert.Equal("No code files found to scan |  | ", Report("Tools.FullSLOCReport"));
         }
 
         [Fact]

@@ -105,6 +105,12 @@ namespace CalteBex.Gadgets.Tests
             return found;
         }
 
+        /// <summary>A caption of the gadgets menus, as the core package names it (GADGETS_CAPTION, TOOLS_CAPTION).</summary>
+        public static string CoreCaption(string constant)
+        {
+            return (string)typeof(RPCorePackage).GetField(constant, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetRawConstantValue();
+        }
+
         /// <summary>Runs a command by its DTE name and waits until the IDE is idle again.</summary>
         public static void Execute(string name, string args = "")
         {

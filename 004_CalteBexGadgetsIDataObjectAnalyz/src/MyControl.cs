@@ -451,13 +451,13 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
                 if (!dataType.IsValueType)
                 {
                     //use reflection to pull out all of the property values and append them to the string
-                    PropertyInfo[] properties = dataType.GetType().GetProperties();
+                    PropertyInfo[] properties = dataType.GetProperties();
                     foreach (PropertyInfo property in properties)
                     {
                         string propertyStr = property.Name + ": ";
                         try
                         {
-                            object propertyValue = property.GetValue(dataType, null);
+                            object propertyValue = property.GetValue(data, null);
                             if (propertyValue != null)
                                 propertyStr = propertyStr + propertyValue.ToString();
                             else
@@ -748,11 +748,12 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
                 // http://msdn.microsoft.com/library/default.asp?url=/library/en-us/dv_vccore/html/f45bc35f-7b60-4622-9dbd-296c0f2f34e0.asp
                 // http://msdn.microsoft.com/library/default.asp?url=/library/en-us/vclang/html/_pluslang_Managed_Type_References.asp
 
-                // Bang char at the end all pointer types
+                // Bang char at the end all pointer types, and of an array's element when it is one
                 dataTypeName = dataTypeName.Replace(".", "::");
-                if (data.GetType().IsValueType == false)
+                Type elementType = data.GetType().IsArray ? data.GetType().GetElementType() : data.GetType();
+                if (elementType.IsValueType == false)
                 {
-                    dataTypeName = dataTypeName + "^";
+                    dataTypeName = dataTypeName.Insert(elementType.Name.Length, "^");
                 }
 
                 // Convert arrays to proper syntax

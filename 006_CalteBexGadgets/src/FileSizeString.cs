@@ -49,14 +49,14 @@ namespace CalteBex.Gadgets
 
 			try 
 			{
-				// The multipliers are powers of 1000, so "2 KB" reads back as 2000, not 2048.
+				// The multipliers are powers of 1024, as FormatFileByteSize writes them.
 				if(formattedString.EndsWith(MB))
 				{
-					numMultiplier = 1000000;
+					numMultiplier = 1048576;
 				}
 				else if(formattedString.EndsWith(KB))
 				{
-					numMultiplier = 1000;
+					numMultiplier = 1024;
 				}
         
 				string[] separators = new string[]{" "};

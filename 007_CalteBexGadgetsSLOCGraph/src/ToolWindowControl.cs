@@ -751,6 +751,7 @@ namespace CalteBex.Gadgets.SLOCGraph
 
             GraphPane pane = this.zedGraphControl1.GraphPane;
             pane.CurveList.Clear();
+            pane.GraphObjList.Clear();
 
             CreateChartTitle( pane, err );
         }
