@@ -203,6 +203,13 @@ namespace CalteBex.Gadgets.Tests
                 Assert.Equal(new[] { "CommandSpy.Clear", "\t[unbound]", "", "View.SolutionExplorer", "\tGlobal::Ctrl+Alt+L", "" }, lines);
                 Assert.Contains("\tGlobal::Ctrl+Alt+L", TestIde.Ui(() => document.Editor.Text));
                 Assert.Same(document.Page, TestIde.Ui(() => Ide.Tabs.SelectedTab));
+
+                TestIde.Execute("View.Output");                      // the open report is shown anew, unless modified
+                Press(Report);
+                Assert.Contains("View.Output\r\n\tGlobal::Ctrl+Alt+O", TestIde.Ui(() => document.Editor.Text));
+                TestIde.Ui(() => document.Editor.AppendText("mine"));
+                Press(Report);
+                Assert.EndsWith("mine", TestIde.Ui(() => document.Editor.Text));
             }
             finally
             {

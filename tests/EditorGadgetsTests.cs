@@ -82,12 +82,13 @@ namespace CalteBex.Gadgets.Tests
             return dialog.Current;
         }
 
-        /// <summary>The editor's client area as the screen shows it, once it painted.</summary>
-        static Bitmap Capture(EditorDocument document)
+        /// <summary>The editor's client area as the screen shows it, once it painted (or as it is, without a repaint asked).</summary>
+        static Bitmap Capture(EditorDocument document, bool repaint = true)
         {
             return TestIde.Ui(() =>
             {
-                document.Editor.Refresh();
+                if (repaint)
+                    document.Editor.Refresh();
                 Application.DoEvents();
                 Size size = document.Editor.ClientSize;
                 var bitmap = new Bitmap(size.Width, size.Height);
@@ -362,16 +363,27 @@ namespace CalteBex.Gadgets.Tests
             {
                 c.ShowIndentationGuide = c.AnimateIndentationGuide = true;
                 c.IndentationGuideLineColor = Color.Green;
-                c.IndentationGuideSpeed = AnimationSpeed.Fast;
+                c.IndentationGuideSpeed = AnimationSpeed.VerySlow;
             });
-            Func<int> guide = () => { Rectangle r = Find(Capture(document), 0, 128, 0); return r.Height > 100 ? r.Left : -1; };
+            Func<bool, int> guide = repaint => { Rectangle r = Find(Capture(document, repaint), 0, 128, 0); return r.Height > 100 ? r.Left : -1; };
+            Func<int, int, int, List<int>> slide = (line, column, end) =>
+            {
+                var seen = new List<int>();                      // on the screen as it paints by itself
+                Click(document, line, column);
+                Until(() => { seen.Add(guide(false)); return seen.Last() == end; });
+                return seen;
+            };
             Click(document, 1, 10);
-            Until(() => guide() == 1 + 8 * 8);
-            Click(document, 2, 6);
-            Until(() => guide() == 1 + 8 * 4);
+            Until(() => guide(true) == 1 + 8 * 8);
+            DateTime start = DateTime.Now;
+            Assert.Contains(slide(2, 6, 1 + 8 * 4), x => x > 1 + 8 * 4 && x < 1 + 8 * 8);
+            Assert.InRange((DateTime.Now - start).TotalSeconds, 0.4, 3);   // Very Slow: 0.45 s
             Bitmap shot = Capture(document);
-            int x = 1 + 8 * 4, dashes = Enumerable.Range(60, 40).Count(y => Is(shot.GetPixel(x, y), 0, 128, 0));
+            int dashes = Enumerable.Range(60, 40).Count(y => Is(shot.GetPixel(1 + 8 * 4, y), 0, 128, 0));
             Assert.InRange(dashes, 10, 30);
+
+            SetOptions(c => c.AnimateIndentationGuide = false);
+            Assert.DoesNotContain(slide(1, 10, 1 + 8 * 8), x => x > 1 + 8 * 4 && x < 1 + 8 * 8);
         }
 
         [Fact]
@@ -394,7 +406,9 @@ namespace CalteBex.Gadgets.Tests
             select();
             Assert.Equal("first second", TestIde.Ui(() => Clipboard.GetText()));
 
-            Mouse(document, Win32.WM_MBUTTONUP, 1 + 8 * 2, 8 + 16);
+            Point at = TestIde.Ui(() => document.Editor.PointToScreen(new Point(1 + 8 * 2, 8 + 16)));
+            using (var xdotool = System.Diagnostics.Process.Start("xdotool", "mousemove " + at.X + " " + at.Y + " click 2"))   // a real middle click
+                xdotool.WaitForExit();
             Until(() => TestIde.Ui(() => document.Editor.Text) == "first second\r\nthfirst secondird");
         }
 

@@ -135,6 +135,30 @@ namespace CalteBex.Gadgets.Tests
         }
 
         [Fact]
+        public void CopyInAnotherProgramIsListedAfterTheIdesOwnCopy()
+        {
+            MyControl control = Show();
+            EditorDocument doc = TestIde.Ide.OpenDocument(TempFile("outside.txt", "inside"));
+            try
+            {
+                CopyInEditor(doc, "inside");
+                Assert.Equal("inside", ValueText(control));
+                string text = "outside " + Guid.NewGuid().ToString("N");
+                using (var xsel = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xsel", "--clipboard --input") { UseShellExecute = false, RedirectStandardInput = true }))
+                {
+                    xsel.StandardInput.Write(text);
+                    xsel.StandardInput.Close();
+                    xsel.WaitForExit();
+                }
+                TestIde.WaitUntil(() => Value(control).Text == text, 3000);
+            }
+            finally
+            {
+                Close(doc);
+            }
+        }
+
+        [Fact]
         public void ToggleClipSpyStopsAndRestartsListening()
         {
             MyControl control = Show();

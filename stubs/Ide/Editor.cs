@@ -29,7 +29,7 @@ namespace CalteBex.Ide
             }
         }
 
-        /// <summary>Opens a file in an editor, or shows it when it is open already.</summary>
+        /// <summary>Opens a file in an editor, or shows it when it is open already (re-read from disk unless modified).</summary>
         public EditorDocument OpenDocument(string path)
         {
             return Ui(() =>
@@ -38,6 +38,8 @@ namespace CalteBex.Ide
                 EditorDocument document = m_documents.FirstOrDefault(d => string.Equals(d.FullName, full, StringComparison.OrdinalIgnoreCase));
                 if (document == null)
                     document = AddDocument(new EditorDocument(this, full, Path.GetFileName(full), File.ReadAllText(full)));
+                else if (!document.Modified && File.Exists(full))
+                    document.Load(File.ReadAllText(full));   // changed on disk meanwhile: shown anew
                 document.Show();
                 return document;
             });
@@ -90,6 +92,16 @@ namespace CalteBex.Ide
             Font = new Font(FontFamily.GenericMonospace, 10f);
             Dock = DockStyle.Fill;
         }
+
+        /// <summary>
+        /// A middle press pastes nothing, as in Visual Studio's editor: Mono's TextBox would paste the X
+        /// primary selection, and reading it empties the clipboard the IDE holds.
+        /// </summary>
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Middle)
+                base.OnMouseDown(e);
+        }
     }
 
     /// <summary>An open document: its tab, editor, frame and automation objects.</summary>
@@ -102,8 +114,8 @@ namespace CalteBex.Ide
             m_ide = ide;
             FullName = fullName;
             Name = name;
-            Editor = new EditorTextBox { Text = text.Replace("\r\n", "\n").Replace("\n", "\r\n") };
-            Editor.Select(0, 0);
+            Editor = new EditorTextBox();
+            Load(text);
             Page = new TabPage(name) { Tag = this };
             Page.Controls.Add(Editor);
             View = new TextViewImpl(ide, this);
@@ -121,6 +133,18 @@ namespace CalteBex.Ide
         public IVsWindowFrame Frame { get; private set; }
         public Window Window { get; private set; }
         public Document Document { get; private set; }
+
+        string m_loaded;
+
+        /// <summary>The text differs from the text last loaded.</summary>
+        public bool Modified { get { return m_ide.Ui(() => Editor.Text) != m_loaded; } }
+
+        /// <summary>Shows the text (as read from its file) with the caret at its start.</summary>
+        public void Load(string text)
+        {
+            Editor.Text = m_loaded = text.Replace("\r\n", "\n").Replace("\n", "\r\n");
+            Editor.Select(0, 0);
+        }
 
         /// <summary>The language service's name, by the file's extension.</summary>
         public string Language

@@ -69,7 +69,9 @@ namespace CalteBex.Ide
             FormClosing += (s, e) => ClosePackages();
             Win32Bridge.Register(this);
             ClipboardChanged += (s, e) => Win32Bridge.NotifyClipboardViewer();
-            Activated += (s, e) => WatchClipboard();
+            // The clipboard viewer chain hears of every change, whichever program made it, within a moment.
+            m_clipboardSeen = ClipboardState();
+            new Timer { Interval = 300, Enabled = true }.Tick += (s, e) => WatchClipboard();
             Application.Idle += UpdateCommandUIOnIdle;
             // The window is made now, on the thread that runs it: package code that calls in from a
             // worker thread while the packages load (RPCorePackage.InitMenu) must be marshalled here.
@@ -263,29 +265,33 @@ namespace CalteBex.Ide
 
         public void OnClipboardChanged()
         {
-            m_clipboardSeen = null;
+            m_clipboardSeen = ClipboardState();
             if (ClipboardChanged != null)
                 ClipboardChanged(this, EventArgs.Empty);
         }
 
         string m_clipboardSeen;
 
-        /// <summary>On activation: a clipboard changed meanwhile by another program counts as a change.</summary>
-        void WatchClipboard()
+        /// <summary>The clipboard's formats and text; null when it cannot be read.</summary>
+        static string ClipboardState()
         {
-            string now;
             try
             {
                 IDataObject data = Clipboard.GetDataObject();
-                now = data == null ? "" : string.Join("|", data.GetFormats()) + (data.GetDataPresent(DataFormats.Text) ? (string)data.GetData(DataFormats.Text) : "");
+                return data == null ? "" : string.Join("|", data.GetFormats()) + (data.GetDataPresent(DataFormats.Text) ? (string)data.GetData(DataFormats.Text) : "");
             }
-            catch (System.Runtime.InteropServices.ExternalException)
+            catch (Exception)   // another program's data that Mono cannot read (xclip answers every format with its text)
             {
-                return;
+                return null;
             }
-            if (m_clipboardSeen != null && now != m_clipboardSeen)
+        }
+
+        /// <summary>On each tick: a clipboard changed meanwhile by another program counts as a change.</summary>
+        void WatchClipboard()
+        {
+            string now = ClipboardState();
+            if (now != null && now != m_clipboardSeen)
                 OnClipboardChanged();
-            m_clipboardSeen = now;
         }
 
         void OpenProjectCommand()
