@@ -365,7 +365,7 @@ namespace CalteBex.Gadgets.Tests
                 c.IndentationGuideLineColor = Color.Green;
                 c.IndentationGuideSpeed = AnimationSpeed.VerySlow;
             });
-            Func<bool, int> guide = repaint => { Rectangle r = Find(Capture(document, repaint), 0, 128, 0); return r.Height > 100 ? r.Left : -1; };
+            Func<bool, int> guide = repaint => { Rectangle r = Find(Capture(document, repaint), 0, 128, 0, new Rectangle(0, 0, 100, 110)); return r.Height > 100 ? r.Left : -1; };
             Func<int, int, int, List<int>> slide = (line, column, end) =>
             {
                 var seen = new List<int>();                      // on the screen as it paints by itself
@@ -377,7 +377,7 @@ namespace CalteBex.Gadgets.Tests
             Until(() => guide(true) == 1 + 8 * 8);
             DateTime start = DateTime.Now;
             Assert.Contains(slide(2, 6, 1 + 8 * 4), x => x > 1 + 8 * 4 && x < 1 + 8 * 8);
-            Assert.InRange((DateTime.Now - start).TotalSeconds, 0.4, 3);   // Very Slow: 0.45 s
+            Assert.InRange((DateTime.Now - start).TotalSeconds, 0.25, 3);   // Very Slow: 0.45 s, the last steps within a pixel of the end
             Bitmap shot = Capture(document);
             int dashes = Enumerable.Range(60, 40).Count(y => Is(shot.GetPixel(1 + 8 * 4, y), 0, 128, 0));
             Assert.InRange(dashes, 10, 30);
