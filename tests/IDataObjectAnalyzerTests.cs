@@ -118,7 +118,7 @@ namespace CalteBex.Gadgets.Tests
         }
 
         [Fact]
-        public void CopyInTheEditorListsTheClipboardFormats()
+        public void CopiesInTheEditorAndInAnotherProgramListTheClipboardFormats()
         {
             MyControl control = Show();
             EditorDocument doc = TestIde.Ide.OpenDocument(TempFile("copy.txt", "one Hello two"));
@@ -127,22 +127,7 @@ namespace CalteBex.Gadgets.Tests
                 CopyInEditor(doc, "Hello");
                 Assert.Equal(new[] { "*System.String|String|5", "UnicodeText|String|5", "Text|String|5", "OEMText|String|5" }, Rows(control));
                 Assert.Equal("Hello", ValueText(control));
-            }
-            finally
-            {
-                Close(doc);
-            }
-        }
 
-        [Fact]
-        public void CopyInAnotherProgramIsListedAfterTheIdesOwnCopy()
-        {
-            MyControl control = Show();
-            EditorDocument doc = TestIde.Ide.OpenDocument(TempFile("outside.txt", "inside"));
-            try
-            {
-                CopyInEditor(doc, "inside");
-                Assert.Equal("inside", ValueText(control));
                 string text = "outside " + Guid.NewGuid().ToString("N");
                 using (var xsel = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xsel", "--clipboard --input") { UseShellExecute = false, RedirectStandardInput = true }))
                 {

@@ -137,7 +137,7 @@ namespace CalteBex.Ide
         string m_loaded;
 
         /// <summary>The text differs from the text last loaded.</summary>
-        public bool Modified { get { return m_ide.Ui(() => Editor.Text) != m_loaded; } }
+        public bool Modified { get { return Editor.Text != m_loaded; } }
 
         /// <summary>Shows the text (as read from its file) with the caret at its start.</summary>
         public void Load(string text)
