@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using CalteBex.Gadgets.FileX;
@@ -21,7 +22,7 @@ namespace CalteBex.Gadgets.Tests
         static string Root, Alpha, Beta;
 
         /// <summary>
-        /// root: alpha/inner (and files of 1024 and 1040 bytes), beta (no subfolders; a solution and a project), .hidden, and the files a.cs, b,
+        /// root: alpha/inner (and files of 1024 and 1040 bytes), beta (no subfolders; a solution and a project), gamma/open and gamma/locked, .hidden, and the files a.cs, b,
         /// c.fxt (a type registered for the test) and .secret; the name has a space.
         /// </summary>
         public sealed class Folders : IDisposable
@@ -32,6 +33,8 @@ namespace CalteBex.Gadgets.Tests
                 Alpha = Path.Combine(Root, "alpha");
                 Beta = Path.Combine(Root, "beta");
                 Directory.CreateDirectory(Path.Combine(Alpha, "inner"));
+                Directory.CreateDirectory(Path.Combine(Root, "gamma", "open", "sub"));
+                Directory.CreateDirectory(Path.Combine(Root, "gamma", "locked", "sub"));
                 Directory.CreateDirectory(Path.Combine(Root, ".hidden", "sub"));
                 Directory.CreateDirectory(Beta);
                 WriteFile(Path.Combine(Alpha, "k1024"), 1024, DateTime.Now);
@@ -116,7 +119,7 @@ namespace CalteBex.Gadgets.Tests
             Show(Root);
             TreeNode root = TestIde.Ui(() => Tree.SelectedNode);
             TestIde.Ui(() => root.Expand());
-            Assert.Equal(new[] { "alpha", "beta" }, TestIde.Ui(() => root.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(n => n).ToArray()));
+            Assert.Equal(new[] { "alpha", "beta", "gamma" }, TestIde.Ui(() => root.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(n => n).ToArray()));
             TestIde.WaitUntil(() => root.Nodes["beta"].Nodes.Count == 0);
             Assert.Equal(".dummy.", TestIde.Ui(() => root.Nodes["alpha"].Nodes[0].Text));
             TestIde.Ui(() => root.Nodes["alpha"].Expand());
@@ -136,6 +139,43 @@ namespace CalteBex.Gadgets.Tests
             string[] b = TestIde.Ui(() => List.Items.Cast<ListViewItem>().First(i => i.Text == "b").SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray());
             Assert.Equal("File", b[1]);
             Assert.Equal("1.5 KB", b[2]);
+
+            // another folder selected while the last scan's result waits: the list has only the new folder's files
+            TestIde.Ui(() => { View.NavigateTo(Alpha); Thread.Sleep(500); View.NavigateTo(Root); });
+            TestIde.WaitUntil(() => !Field<BackgroundWorker>("m_fileScanner").IsBusy);
+            Assert.Equal(new[] { "a.cs", "b", "c.fxt" }, Names.OrderBy(n => n));
+        }
+
+        [DllImport("libc")] static extern int chmod(string path, int mode);
+        [DllImport("libc")] static extern int geteuid();
+        [DllImport("libc")] static extern int seteuid(int uid);
+
+        [Fact]
+        public void AFolderThatCannotBeReadIsScannedWithoutAnError()
+        {
+            string folder = Path.Combine(Root, "gamma"), locked = Path.Combine(folder, "locked");
+            chmod(locked, 0);
+            bool root = geteuid() == 0;
+            Show(folder);
+            TestIde.Ui(() => TestIde.PostErrors.Clear());
+            try
+            {
+                if (root)
+                    seteuid(65534);                                    // root reads every folder; nobody cannot read this one
+                TreeNode node = TestIde.Ui(() => Tree.SelectedNode);
+                TestIde.Ui(() => node.Expand());                        // the scan counts the subfolders of open and locked
+                TestIde.WaitUntil(() => !Field<BackgroundWorker>("m_directoryScanner").IsBusy);
+                TestIde.Ui(() => Tree.SelectedNode = node.Nodes["locked"]);
+                TestIde.WaitUntil(() => !Field<BackgroundWorker>("m_fileScanner").IsBusy);
+            }
+            finally
+            {
+                if (root)
+                    seteuid(0);
+                chmod(locked, 0x1ED);
+            }
+            Assert.Empty(TestIde.Ui(() => TestIde.PostErrors.ToArray()));
+            Assert.Empty(Names);
         }
 
         [Fact]
@@ -265,6 +305,13 @@ namespace CalteBex.Gadgets.Tests
             TestIde.Ui(() => { prompt.Controls.OfType<TextBox>().Single().Text = name + " cancelled"; ((Button)prompt.CancelButton).PerformClick(); });
             TestIde.WaitUntil(() => !prompt.Visible);
 
+            string drive = Path.GetPathRoot(Root);                          // a drive root, added with no name, is named by its path
+            TestIde.Ui(() => Tree.SelectedNode = Tree.Nodes.Cast<TreeNode>().First(n => n.Tag is DriveInfo && ((DriveInfo)n.Tag).Name == drive));
+            TestIde.Post(() => Button("Add Bookmark").PerformClick());
+            prompt = TestIde.WaitForDialog(f => f.Text == "Add Bookmark");
+            TestIde.Ui(() => { prompt.Controls.OfType<TextBox>().Single().Text = ""; ((Button)prompt.AcceptButton).PerformClick(); });
+            TestIde.WaitUntil(() => Button(drive) != null);
+
             TestIde.Post(() => Button("Remove Bookmarks").PerformClick());
             Form remover = TestIde.WaitForDialog(f => f.Text == "Remove Bookmarks");
             TestIde.Ui(() =>
@@ -272,11 +319,15 @@ namespace CalteBex.Gadgets.Tests
                 ListView list = remover.Controls.OfType<ListView>().Single();
                 Assert.DoesNotContain(list.Items.Cast<ListViewItem>(), i => i.Text == name + " cancelled");
                 list.Items.Cast<ListViewItem>().Single(i => i.Text == name).Checked = true;
+                list.Items.Cast<ListViewItem>().Single(i => i.Text == drive).Checked = true;
                 ((Button)remover.AcceptButton).PerformClick();
             });
-            TestIde.WaitUntil(() => Button(name) == null);
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(FileXKey + @"\Bookmarks"))
-                Assert.DoesNotContain(name, key.GetValueNames());
+            TestIde.WaitUntil(() => Button(name) == null && Button(drive) == null);
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(FileXKey + @"\Bookmarks", true))
+            {
+                Assert.Empty(key.GetValueNames().Intersect(new[] { name, drive, "" }));
+                key.DeleteValue("", false);
+            }
         }
 
         [Fact]

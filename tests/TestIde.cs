@@ -78,9 +78,12 @@ namespace CalteBex.Gadgets.Tests
             };
         }
 
+        /// <summary>What posted callbacks threw: Mono's BeginInvoke keeps it for an EndInvoke, where Visual Studio's .NET raises Application.ThreadException.</summary>
+        public static readonly System.Collections.Generic.List<Exception> PostErrors = new System.Collections.Generic.List<Exception>();
+
         sealed class UiContext : SynchronizationContext
         {
-            public override void Post(SendOrPostCallback d, object state) { Ide.BeginInvoke(d, state); }
+            public override void Post(SendOrPostCallback d, object state) { Ide.BeginInvoke((Action)(() => { try { d(state); } catch (Exception e) { PostErrors.Add(e); } })); }
             public override void Send(SendOrPostCallback d, object state) { Ide.Invoke(d, state); }
             public override SynchronizationContext CreateCopy() { return this; }
         }

@@ -203,9 +203,11 @@ namespace CalteBex.Gadgets.FileX
             if (name == null || name.Length < 1)
             {
                 // An empty name defaults to the last path segment, e.g. "C:\Work\Proj" gives
-                // "Proj"; for a root such as "C:\" this is empty, and an empty name writes the
-                // key's default value.
+                // "Proj"; for a root such as "C:\" this is empty, and the path itself is the name,
+                // since an empty name would write the key's default value, which no remove reaches.
                 name = System.IO.Path.GetFileName(directory);
+                if (name.Length < 1)
+                    name = directory;
             }
 
             RegistryKey bkmrkKey;

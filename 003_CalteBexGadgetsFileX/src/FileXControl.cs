@@ -203,8 +203,9 @@ namespace CalteBex.Gadgets.FileX
         private void DirScanner_Completed(object sender, RunWorkerCompletedEventArgs e)
         {
             this.Cursor = System.Windows.Forms.Cursors.Default;
-            // Cancelled runs and runs superseded by a newer request leave the tree untouched.
-            if (e.Cancelled || m_scannedNode == null)
+            // Cancelled or failed runs and runs superseded by a newer request leave the tree
+            // untouched.
+            if (e.Cancelled || e.Error != null || m_scannedNode == null)
             {
                 return;
             }
@@ -297,6 +298,9 @@ namespace CalteBex.Gadgets.FileX
                 {
                     Application.DoEvents();
                 }
+                // The wait delivers the old scan's last batches and result, so they are cleared
+                // again before the new scan fills the list.
+                m_fileView.Items.Clear();
             }
             m_fileScanner.RunWorkerAsync(di);
         }
@@ -376,7 +380,7 @@ namespace CalteBex.Gadgets.FileX
         private void FileScanner_Completed(object sender, RunWorkerCompletedEventArgs e)
         {
             this.Cursor = System.Windows.Forms.Cursors.Default;
-            if (e.Cancelled)
+            if (e.Cancelled || e.Error != null)
             {
                 return;
             }

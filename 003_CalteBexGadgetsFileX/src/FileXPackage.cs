@@ -199,6 +199,7 @@ namespace CalteBex.Gadgets.FileX
                 // show the dialog
                 BookmarkRemover dlg = new BookmarkRemover();
                 dlg.ShowDialog(window.Window);
+                dlg.Dispose();
             }
         }
 
@@ -224,7 +225,8 @@ namespace CalteBex.Gadgets.FileX
                     // Cancelling the prompt abandons the add without touching the bookmarks.
                     if (res == System.Windows.Forms.DialogResult.OK)
                         name = dlg.BookmarkName;
-                    else return;
+                    dlg.Dispose();
+                    if (res != System.Windows.Forms.DialogResult.OK) return;
                     // try to add the bookmark.
                     // adding the same path twice is an error
                     // adding the same name twice is an error
