@@ -31,6 +31,8 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
         private static extern bool ChangeClipboardChain(IntPtr hWndRemove, IntPtr hWndNewNext);
         [System.Runtime.InteropServices.DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto)]
         private static extern int PostMessage(IntPtr hwnd, int wMsg, IntPtr wParam, IntPtr lParam);
+        [System.Runtime.InteropServices.DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto)]
+        private static extern IntPtr SendMessage(IntPtr hwnd, int wMsg, IntPtr wParam, IntPtr lParam);
         private IntPtr m_hWnd,m_nextHWnd;
 
         /// <summary>
@@ -61,9 +63,9 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
                         }
                         else
                         {
-                            // Any other removal is passed down the chain so the viewer before the
-                            // leaving window can relink.
-                            PostMessage(m_nextHWnd, m.Msg, m.WParam, m.LParam);
+                            // Any other removal is passed down the chain at once, so the viewer
+                            // before the leaving window relinks before the removal completes.
+                            SendMessage(m_nextHWnd, m.Msg, m.WParam, m.LParam);
                         }
                         break;
                     }
