@@ -39,10 +39,11 @@ namespace CalteBex.Gadgets.Tests
         public void XmlSerializationRoundTripsThroughStringAndFile()
         {
             var xml = new XMLSerialization<ListViewColumn>();
-            var col = new ListViewColumn("Name", 120, 2);
-            Assert.Equal(("Name", 120, 2), Fields(xml.DeserializeObject(xml.SerializeObject(col))));
+            var col = new ListViewColumn("Größe", 120, 2);
+            Assert.Contains("<header>Größe</header>", xml.SerializeObject(col));
+            Assert.Equal(("Größe", 120, 2), Fields(xml.DeserializeObject(xml.SerializeObject(col))));
             Assert.True(xml.SaveObject(col, TempFile("col.xml")));
-            Assert.Equal(("Name", 120, 2), Fields(xml.LoadObject(TempFile("col.xml"))));
+            Assert.Equal(("Größe", 120, 2), Fields(xml.LoadObject(TempFile("col.xml"))));
         }
 
         [Fact]

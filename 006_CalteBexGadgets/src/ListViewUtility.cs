@@ -33,7 +33,7 @@ namespace CalteBex.Gadgets
             }
             set
             {
-                if (m_sortColumnIndex < 0 || m_sortColumnIndex >= m_listView.Columns.Count)
+                if (value < 0 || value >= m_listView.Columns.Count)
                 {
                     throw new IndexOutOfRangeException();
                 }

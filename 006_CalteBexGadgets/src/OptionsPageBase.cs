@@ -32,6 +32,8 @@ namespace CalteBex.Gadgets
 		/// <param name="disposing">set if any additional resource were used with the page</param>
 		protected override void Dispose(bool disposing)
 		{
+			if (disposing && m_Control != null)
+				m_Control.Dispose();
 			base.Dispose(disposing);
 		}
 

@@ -85,8 +85,8 @@ namespace CalteBex.Gadgets
 				// so only Length bytes are decoded.
 				byte[] buff = memStream.GetBuffer();
 
-				// Bytes above 127 in the serializer's output decode as '?'.
-				objStr = Encoding.ASCII.GetString(buff, 0, (int)memStream.Length);
+				// The serializer writes UTF-8.
+				objStr = Encoding.UTF8.GetString(buff, 0, (int)memStream.Length);
 			}
 			catch(Exception e)
 			{
@@ -114,8 +114,8 @@ namespace CalteBex.Gadgets
 			MemoryStream memStream = null;
 			try
 			{
-				// Non-ASCII characters in the string reach the serializer as '?'.
-				byte[] byteData = Encoding.ASCII.GetBytes(objStr);
+				// Encoded as UTF-8, the encoding SerializeObject decodes.
+				byte[] byteData = Encoding.UTF8.GetBytes(objStr);
 				memStream = new MemoryStream(byteData, false);
 
 				obj = (T)m_xmlSer.Deserialize(memStream);
