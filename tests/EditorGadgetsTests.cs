@@ -248,6 +248,8 @@ namespace CalteBex.Gadgets.Tests
             Rectangle blue = Find(shot, 0, 0, 255);
             Assert.True(blue.Width > shot.Width - 60 && blue.Height > shot.Height - 50, blue.ToString());
             Assert.True(Is(shot.GetPixel(shot.Width / 2, shot.Height / 2), 0, 0, 255));
+            Assert.Equal(1, blue.Left);                                  // from the text's left edge on, tiles 30 wide
+            Assert.True(Is(shot.GetPixel(1 + 30, 20), 0, 0, 0));
         }
 
         [Fact]
@@ -427,7 +429,13 @@ namespace CalteBex.Gadgets.Tests
             Win32.SendMessage(document.Editor.Handle, Win32.WM_CHAR, (IntPtr)'d', IntPtr.Zero);
             Assert.Equal("abcd", TestIde.Ui(() => document.Editor.Text));
 
+            TestIde.Ui(() => document.Frame.Hide());                     // hidden and shown again: a new view
+            TestIde.Ui(() => document.Show());
+            Assert.NotNull(View(document));
+            Assert.NotEqual(Rectangle.Empty, Find(Capture(document), 227, 236, 244));
+
             int handle = (int)document.Editor.Handle;
+            view = View(document);
             TestIde.Ui(() => document.Frame.CloseFrame(0));
             m_open.Remove(document);
             Assert.False(EditorManager.Instance.Editors.ContainsKey(handle));

@@ -190,9 +190,10 @@ namespace CalteBex.SubclassedEditor
 			{
 				int editorHwnd = 0;
 
-				// A view is only created on first show; later shows look up an existing one by
-				// handle.
-				if (fFirstShow != 0)
+				// A view is created on first show, and again on a later show of a window whose view
+				// was disposed when it was hidden; other shows look up the existing one by handle.
+				IVsTextView shownView = VsShellUtilities.GetTextView(pFrame);
+				if (fFirstShow != 0 || (shownView != null && !m_editors.ContainsKey((int)shownView.GetWindowHandle())))
 				{
 					EditorViewWindow editorView = new EditorViewWindow(pFrame);
 					// Frames with no EnvDTE window or document are dropped and never stored.

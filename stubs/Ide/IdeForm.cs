@@ -60,7 +60,6 @@ namespace CalteBex.Ide
             AddService(typeof(SVsShell), ComProxy.Wrap<IVsShell>(new VsShellImpl(this)));
             AddService(typeof(IVsShell), GetHostService(typeof(SVsShell)));
             AddService(typeof(SVsStatusbar), ComProxy.Wrap<IVsStatusbar>(new StatusbarImpl(this)));
-            AddService(typeof(IVsStatusbar), GetHostService(typeof(SVsStatusbar)));
             AddService(typeof(SOleComponentUIManager), ComProxy.Wrap<IOleComponentUIManager>(new ComponentUIManagerImpl(this)));
             AddService(typeof(Microsoft.VisualStudio.TextManager.Interop.SVsTextManager), ComProxy.Wrap<Microsoft.VisualStudio.TextManager.Interop.IVsTextManager>(new TextManagerImpl(this)));
             InitRunningDocuments();

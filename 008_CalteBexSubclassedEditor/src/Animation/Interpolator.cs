@@ -104,9 +104,8 @@ namespace CalteBex.SubclassedEditor.Animation
 					if (m_cancelled)
 						break;
 
-					// If count is 0 (duration times fps below 1), this divides by zero and gives
-					// NaN or infinity, not 0 or 1.
-					float fraction = (float)i / count;
+					// If count is 0 (duration times fps below 1), the single step is the end.
+					float fraction = count > 0 ? (float)i / count : 1f;
 					m_interpolatedValue = TransformValue(fraction);
 
 					if (OnValueChange != null)

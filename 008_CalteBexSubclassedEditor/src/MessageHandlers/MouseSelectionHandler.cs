@@ -21,7 +21,7 @@ namespace CalteBex.SubclassedEditor.MessageHandlers
 
 		public MouseSelectionHandler()
 		{
-			m_statusBar = (IVsStatusbar)Package.GetGlobalService(typeof(IVsStatusbar));
+			m_statusBar = (IVsStatusbar)Package.GetGlobalService(typeof(SVsStatusbar));
 			m_lastPasteTimestamp = DateTime.MinValue;
 			m_pasteSelectionDelegate = new PasteSelectionDelegate(PasteSelection);
 		}

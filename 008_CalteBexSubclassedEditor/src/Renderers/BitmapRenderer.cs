@@ -84,8 +84,8 @@ namespace CalteBex.SubclassedEditor.Renderers
 			RendererUtility.GetClientCoordInfo(m_textView, out clientInfo);
 			// set clip, so we only draw in the editor area
 			Rectangle clipRect = new Rectangle();
-			// move to the left, so we include the line numbers and get the right scroll amount
-			clipRect.Location = new Point(clientInfo.ScrollUnits.Height, 0);
+			// start at the editor area's left edge, so nothing is drawn over the line numbers
+			clipRect.Location = new Point(clientInfo.EditorAreaLeftEdge, 0);
 			clipRect.Size = new Size(clientInfo.ViewCoords.Width, clientInfo.ViewCoords.Height);
 			g.SetClip(clipRect);
 

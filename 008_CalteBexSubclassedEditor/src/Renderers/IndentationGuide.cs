@@ -160,8 +160,8 @@ namespace CalteBex.SubclassedEditor.Renderers
 					}
 					else if (str[i] == '\t')
 					{
-						// Each tab adds a full tab width, no matter which column it begins in.
-						numIndentSpaces += m_editorExtents.TabSize;
+						// A tab advances to the next tab stop.
+						numIndentSpaces += m_editorExtents.TabSize - numIndentSpaces % m_editorExtents.TabSize;
 					}
 					else
 					{

@@ -81,7 +81,7 @@ namespace CalteBex.SubclassedEditor.Renderers
 					System.Drawing.Rectangle tiledRectangle;
 
 					tiledRectangle = new System.Drawing.Rectangle();
-					tiledRectangle.Location = new System.Drawing.Point(topLeftX + (i * columnWidth) + scrollUnits.Height, 
+					tiledRectangle.Location = new System.Drawing.Point(topLeftX + (i * columnWidth) + editorAreaLeftEdge, 
 						topLeftY + (j * rowHeight));
 					tiledRectangle.Size = new System.Drawing.Size(columnWidth, rowHeight);
 
