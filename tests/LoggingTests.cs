@@ -38,12 +38,12 @@ namespace CalteBex.Gadgets.Tests
         }
 
         [Theory]
-        [InlineData(SEExceptionPolicy.ExpectedException, false)]
-        [InlineData(SEExceptionPolicy.UnexpectedException, true)]
-        public void HandleExceptionLogsAndAnswersByPolicy(SEExceptionPolicy policy, bool rethrow)
+        [InlineData(SEExceptionPolicy.ExpectedException, true)]
+        [InlineData(SEExceptionPolicy.UnexpectedException, false)]
+        public void HandleExceptionLogsAndAnswersByPolicy(SEExceptionPolicy policy, bool handled)
         {
             string marker = Guid.NewGuid().ToString();
-            Assert.Equal(rethrow, SELogging.HandleException(policy, new InvalidOperationException(marker)));
+            Assert.Equal(handled, SELogging.HandleException(policy, new InvalidOperationException(marker)));
             Assert.Contains("Error [Output]", Log());
             Assert.Contains("System.InvalidOperationException: " + marker, Log());
         }

@@ -49,9 +49,10 @@ namespace CalteBex.Logging
             while (!EnsureOutputWindow())
                 System.Threading.Thread.Sleep(100);
 
-            // flush the message queue to the output window
-            foreach(string msg in m_msgQueue)
-                m_outputWindowPane.OutputString(msg);
+            // flush the message queue to the output window; writers queue under the same lock
+            lock (m_msgQueue)
+                foreach(string msg in m_msgQueue)
+                    m_outputWindowPane.OutputString(msg);
         }
 
         /// <summary>
@@ -68,7 +69,7 @@ namespace CalteBex.Logging
                 // An empty name means the windowname attribute has not been read yet; once a name
                 // is set, it is kept.
                 if (m_windowName == "")
-                    m_windowName = Attributes["windowname"];
+                    m_windowName = Attributes["windowname"] ?? "CalteBex";
             }
             catch
             {
@@ -125,7 +126,8 @@ namespace CalteBex.Logging
                 if (EnsureOutputWindow())
                     m_outputWindowPane.OutputString(message);
                 else
-                    m_msgQueue.Add(message);
+                    lock (m_msgQueue)
+                        m_msgQueue.Add(message);
             }
             catch { } // best effort
         }
@@ -138,7 +140,8 @@ namespace CalteBex.Logging
                 if (EnsureOutputWindow())
                     m_outputWindowPane.OutputString(message + Environment.NewLine);
                 else
-                    m_msgQueue.Add(message + Environment.NewLine);
+                    lock (m_msgQueue)
+                        m_msgQueue.Add(message + Environment.NewLine);
             }
             catch { } // best effort
         }

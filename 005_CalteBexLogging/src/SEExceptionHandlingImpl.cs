@@ -81,8 +81,9 @@ namespace CalteBex.Logging
 
                 }
 
-                // The policy's own result says whether the caller should rethrow.
-                handled = policy.HandleException(e);
+                // The policy's own result says whether the caller should rethrow, so the
+                // exception counts as handled when it does not.
+                handled = !policy.HandleException(e);
             }
             catch { } // don't want exceptions being thrown from exception handler
 
