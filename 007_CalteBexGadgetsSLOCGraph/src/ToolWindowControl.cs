@@ -623,8 +623,8 @@ namespace CalteBex.Gadgets.SLOCGraph
             m_progressBar.Value = 0;
             string retTitle = "No files to scan";
             // Every DoWork handler wired to this method must leave a bool in e.Result on every
-            // path. This cast relies on that.
-            bool runOK = (bool)e.Result;
+            // path that does not throw. This cast relies on that; a run that threw has no result.
+            bool runOK = e.Error == null && (bool)e.Result;
             if (runOK)
             {
                 string curTotal = string.Format( "Code: {0}\nComments: {1}\nWhitespace: {2}\nTotal: {3}",
@@ -672,7 +672,7 @@ namespace CalteBex.Gadgets.SLOCGraph
                 this.Refresh();
             }
             else
-                ShowScanError( _errMsg );
+                ShowScanError( e.Error == null ? _errMsg : e.Error.Message );
 
             // m_statBar is only obtained in the progress handler. The file scanner reports no
             // progress, so a single-file scan reaches here without it unless an earlier scan left
@@ -754,6 +754,7 @@ namespace CalteBex.Gadgets.SLOCGraph
             pane.GraphObjList.Clear();
 
             CreateChartTitle( pane, err );
+            this.Refresh();
         }
     }
 

@@ -100,12 +100,15 @@ namespace CalteBex.Gadgets.SLOCGraph
                 IVsMultiItemSelect mis;
                 IntPtr ppunk;
 
-                // The returned hier pointer is turned into an object but never released.
+                // The returned pointers are released once the hierarchy is an object.
                 monSel.GetCurrentSelection(out hier, out itemid, out mis, out ppunk);
+                if (ppunk != System.IntPtr.Zero)
+                    Marshal.Release(ppunk);
 
                 if (hier != System.IntPtr.Zero)
                 {
                     IVsHierarchy vsHier = Marshal.GetObjectForIUnknown(hier) as IVsHierarchy;  
+                    Marshal.Release(hier);
                     if (vsHier != null)
                     {
                         IVsProject prj = vsHier as IVsProject;
