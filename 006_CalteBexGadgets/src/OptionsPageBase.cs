@@ -66,13 +66,13 @@ namespace CalteBex.Gadgets
 		/// <summary>
 		/// Get the default value of the passed in option.
 		/// 
-		/// passedInOptions - the object of the property grid that contains the options
+		/// optionsPage - the object of the property grid that contains the options
 		/// optionName - the name of the property of the grid that has a default value
 		/// </summary>
 		protected static object GetDefaultValue(object optionsPage, string optionName)
 		{
 			PropertyDescriptorCollection objProperties;
-			PropertyDescriptor m_propDesc;
+			PropertyDescriptor propDesc;
 			AttributeCollection loAttributes;
 			DefaultValueAttribute objPropDefValAttr;
 
@@ -85,14 +85,14 @@ namespace CalteBex.Gadgets
 			}
 			
 			// Get the property description
-			m_propDesc = objProperties.Find(optionName, false);
+			propDesc = objProperties.Find(optionName, false);
 
-			if( m_propDesc == null)
+			if( propDesc == null)
 			{
 				return null;
 			}
 
-			loAttributes = m_propDesc.Attributes;
+			loAttributes = propDesc.Attributes;
 
 			// Get the attribute for "default value"
 			objPropDefValAttr = loAttributes[typeof(DefaultValueAttribute)] as DefaultValueAttribute;
@@ -128,9 +128,7 @@ namespace CalteBex.Gadgets
 				return null;
 			}
 
-			object data = rootKey.GetValue(name);
-
-			return data;
+			return rootKey.GetValue(name);
 		}
 
 		/// <summary>

@@ -54,10 +54,10 @@ namespace CalteBex.Gadgets
         {
             // Logging is initialised with the folder containing this assembly, before anything
             // else writes to the log.
-            string s = Assembly.GetExecutingAssembly().Location;
-            s = Path.GetDirectoryName(s);
+            string assemblyDir = Assembly.GetExecutingAssembly().Location;
+            assemblyDir = Path.GetDirectoryName(assemblyDir);
 
-            CalteBex.Logging.SELogging.Initialize(s);
+            CalteBex.Logging.SELogging.Initialize(assemblyDir);
             CalteBex.Logging.SELogging.Write("Entering constructor for RPCore", CalteBex.Logging.SELoggingPriority.Debug);
         }
 
@@ -137,9 +137,9 @@ namespace CalteBex.Gadgets
             // Assumes the service is an OleMenuCommandService; if the cast yields null, AddCommand
             // throws.
             OleMenuCommandService mcs = GetService(typeof(IMenuCommandService)) as OleMenuCommandService;
-            CommandID cmdGATESV = new CommandID(cmdSetGUID, cmdID);
-            OleMenuCommand menuCommandGATESV = new OleMenuCommand(eventHandler, null, updateHandler, cmdGATESV);
-            mcs.AddCommand(menuCommandGATESV);
+            CommandID commandID = new CommandID(cmdSetGUID, cmdID);
+            OleMenuCommand menuCommand = new OleMenuCommand(eventHandler, null, updateHandler, commandID);
+            mcs.AddCommand(menuCommand);
         }
 
 
@@ -152,11 +152,10 @@ namespace CalteBex.Gadgets
             if (webBrowser != null)
             {
                 IVsWindowFrame frame = null;
-                // A value of 1 asks the browsing service to reuse a shared frame instead of
-                // opening a new one each time.
-                uint sharedFrame = 1;
+                // The browsing service opens a new frame each time.
+                uint navigateFlags = (uint)__VSWBNAVIGATEFLAGS.VSNWB_ForceNew;
                 string bstrUrl = "about:CalteBexGadgets";
-                int hr = webBrowser.Navigate(bstrUrl, sharedFrame, out frame);
+                int hr = webBrowser.Navigate(bstrUrl, navigateFlags, out frame);
 
                 // Any result other than S_OK, including other success codes, falls through to the
                 // message box.

@@ -82,9 +82,10 @@ namespace CalteBex.Gadgets.SLOCGraph
         private List<string> m_SolutionFiles;
 
         /// <summary>
-        /// Saves an error message (empty before background work is started).
+        /// Saves the scan's result message: the second title line, or the error shown in place of
+        /// the chart (empty before background work is started).
         /// </summary>
-        private string _errMsg;
+        private string _resultMsg;
 
         /// <summary>
         /// The report title (depends on whether we's scanning one file, project, or whole solution).
@@ -326,9 +327,9 @@ namespace CalteBex.Gadgets.SLOCGraph
         /// </summary>
         private void PrepareToScan()
         {
-            // The workers write _errMsg and the completion handler reads it, so stale text from
+            // The workers write _resultMsg and the completion handler reads it, so stale text from
             // the last scan is cleared first.
-            _errMsg = "";
+            _resultMsg = "";
             m_progressBar.Visible = true;
         }
 
@@ -425,17 +426,17 @@ namespace CalteBex.Gadgets.SLOCGraph
                     prs.OnEndFile += new CodeStatCallback( prs_OnEndFile );
                     prs.Parse();
 
-                    // _errMsg doubles as the second title line. Here it completes the "SLOC Report
-                    // for" title set by ScanOneFile.
-                    _errMsg = Path.GetFileName( localFile );
+                    // Here the second title line completes the "SLOC Report for" title set by
+                    // ScanOneFile.
+                    _resultMsg = Path.GetFileName( localFile );
                     e.Result = true;
                     return;
                 } // if we got a parser
                 else
-                    _errMsg = "No code parser defined for that file extension.";
+                    _resultMsg = "No code parser defined for that file extension.";
             }
             else
-                _errMsg = "Could not scan selected file";
+                _resultMsg = "Could not scan selected file";
             // Reached only when no parse happened. The success path returned above.
             e.Result = false;
 
@@ -480,7 +481,7 @@ namespace CalteBex.Gadgets.SLOCGraph
                     // Progress sits at 10 once the files are listed, and the remaining 90 is split
                     // evenly across them. For example, with 3 files each step is 30, giving 40, 70
                     // and 100. The Count > 0 check above keeps this division finite.
-                    float pctInc = (90.0f / (float)m_TotalFiles);
+                    float pctInc = (90.0f / m_TotalFiles);
                     float pctDone = 10.0f;
                     foreach (string url in m_SolutionFiles)
                     {
@@ -504,14 +505,14 @@ namespace CalteBex.Gadgets.SLOCGraph
                         // The file path becomes the status bar text for this step.
                         worker.ReportProgress( (int)pctDone, url );
                     } // foreach Solution file uniquename
-                    _errMsg = string.Format("Scanned {0} of {1} project files", goodFiles, m_TotalFiles);
+                    _resultMsg = string.Format("Scanned {0} of {1} project files", goodFiles, m_TotalFiles);
                     e.Result = true;
                 } // if we got at least one file name
                 else
-                    _errMsg = "No code files found to scan";
+                    _resultMsg = "No code files found to scan";
             }
             else
-                _errMsg = "Could not scan the selected project.";
+                _resultMsg = "Could not scan the selected project.";
         }
 
         /// <summary>
@@ -552,7 +553,7 @@ namespace CalteBex.Gadgets.SLOCGraph
                     int goodFiles = 0;
                     // Same split as the project scan: 10 already reported, and 90 shared across
                     // the files. For example, 3 files report 40, 70 and 100.
-                    float pctInc = 90.0f / (float)m_TotalFiles;
+                    float pctInc = 90.0f / m_TotalFiles;
                     float pctDone = 10.0f;
                     foreach (string url in m_SolutionFiles)
                     {
@@ -574,14 +575,14 @@ namespace CalteBex.Gadgets.SLOCGraph
                         pctDone += pctInc;
                         worker.ReportProgress( (int)pctDone, url );
                     } // foreach Solution file uniquename
-                    _errMsg = string.Format("Scanned {0} of {1} solution files", goodFiles, m_TotalFiles);
+                    _resultMsg = string.Format("Scanned {0} of {1} solution files", goodFiles, m_TotalFiles);
                     e.Result = true;
                 } // if we got at least one SLN file
                 else
-                    _errMsg = "No code files found to scan";
+                    _resultMsg = "No code files found to scan";
             }
             else
-                _errMsg = "No solution available to scan";
+                _resultMsg = "No solution available to scan";
         }
 
         /// <summary>
@@ -627,12 +628,9 @@ namespace CalteBex.Gadgets.SLOCGraph
             bool runOK = e.Error == null && (bool)e.Result;
             if (runOK)
             {
-                string curTotal = string.Format( "Code: {0}\nComments: {1}\nWhitespace: {2}\nTotal: {3}",
-                    m_GrandCodeLines, m_GrandCommentLines, m_GrandWhiteLines, m_GrandTotalLines );
-                // On success _errMsg holds the subtitle rather than an error. That is the file
-                // name for a single-file scan, or the "Scanned x of y" summary for a project or
-                // solution.
-                retTitle = string.Format("{0} \r\n {1}", _rptTitle, _errMsg);
+                // The subtitle is the file name for a single-file scan, or the "Scanned x of y"
+                // summary for a project or solution.
+                retTitle = string.Format("{0} \r\n {1}", _rptTitle, _resultMsg);
 
                 GraphPane pane = this.zedGraphControl1.GraphPane;
                 pane.CurveList.Clear();
@@ -672,14 +670,14 @@ namespace CalteBex.Gadgets.SLOCGraph
                 this.Refresh();
             }
             else
-                ShowScanError( e.Error == null ? _errMsg : e.Error.Message );
+                ShowScanError( e.Error == null ? _resultMsg : e.Error.Message );
 
             // m_statBar is only obtained in the progress handler. The file scanner reports no
             // progress, so a single-file scan reaches here without it unless an earlier scan left
             // it set.
             if (null != m_statBar)
             {
-                // On failure retTitle keeps its fixed text, while the chart title shows _errMsg.
+                // On failure retTitle keeps its fixed text, while the chart title shows _resultMsg.
                 m_statBar.SetText( retTitle );
                 if (0 != statusCookie)              
                 {

@@ -74,8 +74,8 @@ namespace CalteBex.Gadgets.SLOCGraph
 
                 // Add the ShowSLOCReport command:
                 CommandID slocReportCommandID = new CommandID(PackageGuids.guidSLOCGraphCmdSet, (int)PkgCmdIDList.ShowSLOCReportCommand);
-                MenuCommand menuCrossRef = new MenuCommand(new EventHandler(this.OnShowSlocReport), slocReportCommandID);
-                mcs.AddCommand( menuCrossRef );
+                MenuCommand menuSlocReport = new MenuCommand(new EventHandler(this.OnShowSlocReport), slocReportCommandID);
+                mcs.AddCommand( menuSlocReport );
 
 
                 // Add the ShowFullSLOCReport command:
