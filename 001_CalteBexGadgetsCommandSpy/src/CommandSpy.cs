@@ -128,7 +128,7 @@ namespace CalteBex.Gadgets.CommandSpy
             {
                 // The shell hosts the pane through this handle, so m_control must be created in
                 // the constructor before the shell first asks for it.
-                return (System.Windows.Forms.IWin32Window)m_control;
+                return m_control;
             }
         }
 
@@ -215,8 +215,8 @@ namespace CalteBex.Gadgets.CommandSpy
                 // Get the instance number 0 of this tool window. This window is single instance so this instance
                 // is actually the only one. The last flag is set to true so that if the tool window does not exists it will be created.
                 //
-                ToolWindowPane window = (ToolWindowPane)this.FindToolWindow(typeof(MyToolWindow), 0, true);
-                // The pane is cast before it is checked; a missing pane or frame is turned into a
+                ToolWindowPane window = this.FindToolWindow(typeof(MyToolWindow), 0, true);
+                // A missing pane or frame is turned into a
                 // COMException so it reaches the same logging and message box path as other
                 // failures.
                 if ((null == window) || (null == window.Frame))
@@ -411,11 +411,11 @@ namespace CalteBex.Gadgets.CommandSpy
                 DTE dte = (DTE)this.GetService(typeof(DTE));
 
                 string dialog_command = "Tools.Options";
-                string options_dialog_guid = "BAFF6A1A-0CF2-11d1-8C8D-0000F87570EE";
+                string keyboard_page_guid = "BAFF6A1A-0CF2-11d1-8C8D-0000F87570EE";
 
                 // The second argument is passed to Tools.Options to select a page in the Options
                 // dialog.
-                dte.ExecuteCommand( dialog_command, options_dialog_guid );
+                dte.ExecuteCommand( dialog_command, keyboard_page_guid );
                 // The list is refreshed after the dialog returns, so bindings changed in the
                 // dialog show up in the window.
                 CommandSpyToolWindow.CommandSpyControl.UpdateListItems();

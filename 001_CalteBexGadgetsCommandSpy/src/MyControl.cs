@@ -131,8 +131,7 @@ namespace CalteBex.Gadgets.CommandSpy
         {
             get
             {
-                bool selected = (CommandList.SelectedItems.Count == 1);
-                return selected;
+                return CommandList.SelectedItems.Count == 1;
             }
         }
 

@@ -50,8 +50,8 @@ namespace CalteBex.Gadgets.EditorGadgets
         }
     };
 
-    [ProvideAutoLoad("{F1536EF8-92EC-443C-9ED7-FDADF150DA82}")]
-    [ProvideAutoLoad("{8FE2DF1D-E0DA-4EBE-9D5C-415D40E487B5}")]
+    [ProvideAutoLoad(UIContextGuids80.SolutionExists)]
+    [ProvideAutoLoad(UIContextGuids80.CodeWindow)]
     [ProvideOptionPage(typeof (OptionsPage), "CalteBex", "Editor Gadgets", 106, 107, true)]
     [ProvideMenuResource(1000, 1)]
     [Guid(PackageGuids.guidEditorGadgetsPackageString)]
@@ -131,7 +131,7 @@ namespace CalteBex.Gadgets.EditorGadgets
                 if (painter == null)
                 {
                     painter = new CalteBex.SubclassedEditor.MessageHandlers.PaintHandler();
-                    editor.AddMessageHandler("PaintHandler",(CalteBex.SubclassedEditor.MessageHandlers.BaseMessageHandler)painter);
+                    editor.AddMessageHandler("PaintHandler", painter);
                 }
 
                 PopulateEditorRenderer(editor);
@@ -140,7 +140,7 @@ namespace CalteBex.Gadgets.EditorGadgets
                 // The handler is always attached, even when auto-copy is off, so that a later
                 // options change can switch it on through IsEnabled without re-creating it.
                 mouse.IsEnabled = OptionsPage.Instance.AutoCopySelection;
-                editor.AddMessageHandler("MouseSelectionHandler",(CalteBex.SubclassedEditor.MessageHandlers.BaseMessageHandler)  mouse);
+                editor.AddMessageHandler("MouseSelectionHandler", mouse);
             }
             catch (Exception ex)
             {
@@ -270,10 +270,10 @@ namespace CalteBex.Gadgets.EditorGadgets
             
                 // The enum setting is cast to int so it can be scaled; a setting of 0 gives 0.05
                 // and 9 gives 0.95, each step adding 0.1.
-                int sp = (int)options.IndentationGuideSpeed;
+                int speed = (int)options.IndentationGuideSpeed;
 
                 //The animation speed scales the 0-9 speed setting into the range .05 to .95
-                guide.AnimationSpeed = 0.1f * sp+0.05f;
+                guide.AnimationSpeed = 0.1f * speed+0.05f;
             }
         }
 

@@ -6,8 +6,6 @@ using Microsoft.Practices.EnterpriseLibrary.Common.Configuration;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Microsoft.Practices.EnterpriseLibrary.Logging.Configuration;
 using Microsoft.Practices.EnterpriseLibrary.Logging.TraceListeners;
-using Owindow = EnvDTE.Window;
-using Oop = EnvDTE.OutputWindowPane;
 using Package = Microsoft.VisualStudio.Shell.Package;
 namespace CalteBex.Logging
 {
@@ -32,10 +30,10 @@ namespace CalteBex.Logging
             m_msgQueue = new List<string>();
 
             // initialize the output window in a separate thread so it doesn't hog the main thread
-            var self = new InitOutputWindowDelegate(InitOutputWindow);
+            var initOutputWindow = new InitOutputWindowDelegate(InitOutputWindow);
             // BeginInvoke runs InitOutputWindow on a thread-pool thread, so the listener and that
             // thread may touch the queue and pane at the same time.
-            self.BeginInvoke(null, null);
+            initOutputWindow.BeginInvoke(null, null);
 
         }
 
@@ -83,8 +81,8 @@ namespace CalteBex.Logging
             try
             {
                 var dte = (DTE)Package.GetGlobalService(typeof(DTE));
-                // Looks up the IDE's output tool window by its fixed window GUID.
-                Owindow window = dte.Windows.Item("{34E76E81-EE4A-11D0-AE2E-00A0C90FFFC3}");
+                // Looks up the IDE's output tool window by its window kind.
+                Window window = dte.Windows.Item(Constants.vsWindowKindOutput);
                 ow = (OutputWindow)window.Object;
 
                 // Item throws ArgumentException when no pane has this name; the handler below then
