@@ -788,7 +788,7 @@ namespace CalteBex.Gadgets.FileX
                 registryKey = CommonUtility.GetPersistenceKey("FileX");
                 string text = m_listViewSettings.SerializeColumnData();
                 registryKey.SetValue("ColumnSettings", text);
-                registryKey.SetValue("SplitterPosition", (int)splitContainer1.SplitterDistance);
+                registryKey.SetValue("SplitterPosition", splitContainer1.SplitterDistance);
             }
             catch (Exception ex)
             {
@@ -1098,14 +1098,12 @@ namespace CalteBex.Gadgets.FileX
 
         private bool IsSolutionFile(string filePath)
         {
-            bool issln = SolutionFileRegex.IsMatch(filePath);
-            return issln;
+            return SolutionFileRegex.IsMatch(filePath);
         }
 
         private bool IsProjectFile(string filePath)
         {
-            bool isproj = ProjectFileRegex.IsMatch(filePath);
-            return isproj;
+            return ProjectFileRegex.IsMatch(filePath);
         }
 
         private void OnFileViewItemDragged(object sender, ItemDragEventArgs e)
@@ -1233,7 +1231,7 @@ namespace CalteBex.Gadgets.FileX
             if (uiManager != null)
             {
                 uint uintFlags = 0;
-                Guid refGuid = new Guid("ADB9C0B8-079B-43CA-89B7-B78196824C64");
+                Guid refGuid = GuidList.guidFileXContextMenu;
                 int identifier = 1024;
                 POINTS[] points = new POINTS[1];
                 // POINTS stores 16-bit values, so each coordinate is cast to short.

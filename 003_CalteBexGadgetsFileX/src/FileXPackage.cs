@@ -183,7 +183,7 @@ namespace CalteBex.Gadgets.FileX
                     // open the selected files as text
                     foreach (string file in window.SelectedFiles)
                         // open this bloody binary file as text
-                        dte.ItemOperations.OpenFile(file, "{7651A703-06E5-11D1-8EBD-00A0C90F26EA}");
+                        dte.ItemOperations.OpenFile(file, EnvDTE.Constants.vsViewKindTextView);
                 }
             }
         }

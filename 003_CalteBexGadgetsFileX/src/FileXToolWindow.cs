@@ -121,7 +121,7 @@ namespace CalteBex.Gadgets.FileX
         {
             if (control != null && pguidCmdGroup == GuidList.guidFileXCmdSet)
                 return control.Exec(ref pguidCmdGroup, nCmdID, nCmdexecopt, pvaIn, pvaOut);
-            return unchecked((int)0x80040104L);
+            return (int)Microsoft.VisualStudio.OLE.Interop.Constants.OLECMDERR_E_UNKNOWNGROUP;
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace CalteBex.Gadgets.FileX
             {
                 return control.QueryStatus(ref pguidCmdGroup, cCmds, prgCmds, pCmdText);
             }
-            return unchecked((int)0x80040104L);
+            return (int)Microsoft.VisualStudio.OLE.Interop.Constants.OLECMDERR_E_UNKNOWNGROUP;
         }
     }
 }

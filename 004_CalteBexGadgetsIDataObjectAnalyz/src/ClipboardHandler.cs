@@ -19,7 +19,7 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
         {
             // Removes this window and links its successor back in, so other viewers keep receiving
             // notifications after disposal.
-            bool status = ChangeClipboardChain(m_hWnd, m_nextHWnd);
+            ChangeClipboardChain(m_hWnd, m_nextHWnd);
         }
 
         public const int WM_DRAWCLIPBOARD = 0x0308;

@@ -33,7 +33,7 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
   // This attribute registers a tool window exposed by this package.
   [ProvideToolWindow(typeof(MyToolWindow))]
   [DefaultRegistryRoot("Software\\Microsoft\\VisualStudio\\8.0Exp")]
-  [Guid("f9385f79-f06c-462d-adfb-dc8ad1777daa")]
+  [Guid(GuidList.guidIDataObjectAnalyzerPkgString)]
   public sealed class IDataObjectAnalyzer : Package
   {
       // Bitmap resource ID

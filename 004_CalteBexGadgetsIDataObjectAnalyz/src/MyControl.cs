@@ -136,7 +136,7 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
             // Display the context menu if the user right-clicked
             if (e.Button == MouseButtons.Right)
             {
-                CommandID menuID = new CommandID(GuidList.guidIDataObjectAnalyzerTWCmdSet, 306);
+                CommandID menuID = new CommandID(GuidList.guidIDataObjectAnalyzerTWCmdSet, (int)PkgCmdIDList.mnidIDataObjectAnalyzerContextMenu);
                 IMenuCommandService mcs = (IMenuCommandService)GetService(typeof(IMenuCommandService));
                 // Only OleMenuCommandService can show a context menu. With any other service,
                 // right-click does nothing.
@@ -377,9 +377,9 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
             // Get the item under the cursor and consturct a file name
             ListViewItem item = ListDetails.SelectedItems[0];
             string formatName = item.Text;
-            string slnName = CreateSafeFormatName(formatName);
+            string safeFormatName = CreateSafeFormatName(formatName);
             // For example, "Rich Text Format" gives "Rich_Text_Format data.dat".
-            string filename = slnName + " data.dat";
+            string filename = safeFormatName + " data.dat";
 
             // Ask the user to pick a filename
             string fileToSave = "";
@@ -495,9 +495,8 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
             // Get the item under the cursor and consturct a file name
             ListViewItem item = ListDetails.SelectedItems[0];
             string formatName = item.Text;
-            string slnName = CreateSafeFormatName(formatName);
-            object data = item.Tag;
-            filename = "IDataObject " + slnName + ".data";
+            string safeFormatName = CreateSafeFormatName(formatName);
+            filename = "IDataObject " + safeFormatName + ".data";
             filename = Path.Combine(Path.GetTempPath(), filename);
 
             // Save the data
@@ -528,7 +527,7 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
             // Get the item under the cursor and consturct a file name
             ListViewItem item = ListDetails.SelectedItems[0];
             string formatName = item.Text;
-            string slnName = CreateSafeFormatName(formatName);
+            string safeFormatName = CreateSafeFormatName(formatName);
             object data = item.Tag;
 
             // Get the DTE so that we can insert text into the editor
@@ -606,7 +605,7 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
 
                     // Swap out the placeholders in the template
                     template = template.Replace("%FORMATNAME%", formatName);
-                    template = template.Replace("%SAFEFORMATNAME%", slnName);
+                    template = template.Replace("%SAFEFORMATNAME%", safeFormatName);
                     template = template.Replace("%DATATYPE%", dataTypeName);
 
                     // Insert the code
@@ -630,11 +629,11 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
             // Get the selected item so we know what data we're looking at
             ListViewItem item = ListDetails.SelectedItems[0];
             string formatName = item.Text;
-            string slnName = CreateSafeFormatName(formatName);
+            string safeFormatName = CreateSafeFormatName(formatName);
             object data = item.Tag;
 
             // Create a temporary file
-            Window newDoc = dte.ItemOperations.NewFile("General\\Visual C# Class", "TempDataHandler.cs", "{7651A701-06E5-11D1-8EBD-00A0C90F26EA}");
+            Window newDoc = dte.ItemOperations.NewFile("General\\Visual C# Class", "TempDataHandler.cs", EnvDTE.Constants.vsViewKindCode);
             newDoc.Activate();
 
             // Get a reference to the active document text buffer
@@ -681,16 +680,15 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
 
                 // Swap out the placeholders in the template
                 template = template.Replace("%FORMATNAME%", formatName);
-                template = template.Replace("%SAFEFORMATNAME%", slnName);
+                template = template.Replace("%SAFEFORMATNAME%", safeFormatName);
                 template = template.Replace("%DATATYPE%", dataTypeName);
 
                 // Replace the contents of the doc with the handler
-                string text = template;
                 TextSpan[] spans = new TextSpan[1];
-                // ReplaceLines takes a pointer and a length in characters. text.Length counts
+                // ReplaceLines takes a pointer and a length in characters. template.Length counts
                 // chars, which matches the Unicode buffer this call produces on NT-family Windows.
-                IntPtr ptrText = Marshal.StringToHGlobalAuto(text);
-                doc.ReplaceLines(startLine, 0, endLine, endPosition, ptrText, text.Length, spans);
+                IntPtr ptrText = Marshal.StringToHGlobalAuto(template);
+                doc.ReplaceLines(startLine, 0, endLine, endPosition, ptrText, template.Length, spans);
                 Marshal.FreeHGlobal(ptrText);
             }
         }
@@ -705,16 +703,16 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
             string language = "";
 
             // Some languages use altnerative syntax for their data types
-            if (codeModel.Language == "{B5E9BD34-6D3E-4B5D-925E-8A43B79820B4}") //CodeModelLanguageConstants.vsCMLanguageCSharp
+            if (codeModel.Language == CodeModelLanguageConstants.vsCMLanguageCSharp)
             {
                 language = "CS";
             }
-            else if (codeModel.Language == "{B5E9BD33-6D3E-4B5D-925E-8A43B79820B4}") //CodeModelLanguageConstants.vsCMLanguageVB
+            else if (codeModel.Language == CodeModelLanguageConstants.vsCMLanguageVB)
             {
                 language = "VB";
             }
-            else if ((codeModel.Language == "{B5E9BD32-6D3E-4B5D-925E-8A43B79820B4}") || // vsCMLanguageMC added for Managed C++
-                (codeModel.Language == "{B5E9BD36-6D3E-4B5D-925E-8A43B79820B4}"))   // vsCMLanguageVC added for C++
+            else if ((codeModel.Language == CodeModelLanguageConstants.vsCMLanguageMC) || // added for Managed C++
+                (codeModel.Language == CodeModelLanguageConstants.vsCMLanguageVC))   // added for C++
             {
                 language = "CPP";
             }
@@ -732,12 +730,12 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
             string dataTypeName = data.GetType().Name;
 
             // Some languages use alternative syntax for their data types
-            if (codeModel.Language == "{B5E9BD33-6D3E-4B5D-925E-8A43B79820B4}") //CodeModelLanguageConstants.vsCMLanguageVB
+            if (codeModel.Language == CodeModelLanguageConstants.vsCMLanguageVB)
             {
                 dataTypeName = dataTypeName.Replace("[]", "()");
             }
-            else if ((codeModel.Language == "{B5E9BD32-6D3E-4B5D-925E-8A43B79820B4}") || // vsCMLanguageMC added for Managed C++
-                     (codeModel.Language == "{B5E9BD36-6D3E-4B5D-925E-8A43B79820B4}"))   // vsCMLanguageVC added for C++
+            else if ((codeModel.Language == CodeModelLanguageConstants.vsCMLanguageMC) || // added for Managed C++
+                     (codeModel.Language == CodeModelLanguageConstants.vsCMLanguageVC))   // added for C++
             {
                 // Convert to correct syntax for pointers, 
                 // e.g. System.String => System::String^

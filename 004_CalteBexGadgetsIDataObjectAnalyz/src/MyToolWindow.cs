@@ -7,11 +7,7 @@ using CalteBex.Logging;
 
 namespace CalteBex.Gadgets.IDataObjectAnalyzer
 {
-    /// <summary>
-    /// Must match guidToolWindowPersistanceString in GuidList, since the attribute needs a constant
-    /// literal.
-    /// </summary>
-    [Guid("850032df-c42e-4da6-a08c-d59d3ac895ec")]
+    [Guid(GuidList.guidToolWindowPersistanceString)]
     public class MyToolWindow : ToolWindowPane
     {
         private MyControl m_control;
@@ -20,7 +16,7 @@ namespace CalteBex.Gadgets.IDataObjectAnalyzer
         {
             SELogging.Write("Entering constructor of Data Object Analyzer tool window", SELoggingPriority.Information);
             this.Caption = IDataObjectAnalyzer.GetResourceString(108);
-            this.ToolBar = new System.ComponentModel.Design.CommandID(GuidList.guidIDataObjectAnalyzerTWCmdSet, 305);
+            this.ToolBar = new System.ComponentModel.Design.CommandID(GuidList.guidIDataObjectAnalyzerTWCmdSet, (int)PkgCmdIDList.mnidIDataObjectAnalyzerMenu);
             base.BitmapResourceID = 301;
             base.BitmapIndex = 0;
             m_control = new MyControl();

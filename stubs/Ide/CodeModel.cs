@@ -51,11 +51,6 @@ namespace CalteBex.Ide
     /// </summary>
     public class FileCodeModelImpl
     {
-        // CodeModelLanguageConstants
-        public const string CSharp = "{B5E9BD34-6D3E-4B5D-925E-8A43B79820B4}";
-        public const string VB = "{B5E9BD33-6D3E-4B5D-925E-8A43B79820B4}";
-        public const string VC = "{B5E9BD36-6D3E-4B5D-925E-8A43B79820B4}";
-
         readonly IdeForm m_ide;
         readonly string m_path;
 
@@ -70,9 +65,9 @@ namespace CalteBex.Ide
         {
             switch (Path.GetExtension(path ?? "").ToLowerInvariant())
             {
-                case ".cs": return CSharp;
-                case ".vb": return VB;
-                case ".c": case ".cpp": case ".cxx": case ".cc": case ".h": case ".hpp": return VC;
+                case ".cs": return CodeModelLanguageConstants.vsCMLanguageCSharp;
+                case ".vb": return CodeModelLanguageConstants.vsCMLanguageVB;
+                case ".c": case ".cpp": case ".cxx": case ".cc": case ".h": case ".hpp": return CodeModelLanguageConstants.vsCMLanguageVC;
                 default: return null;
             }
         }
@@ -94,7 +89,7 @@ namespace CalteBex.Ide
         internal List<CodeSpan> Parse()
         {
             string text = m_ide.Ui(() => Document.Editor.Text);
-            return Language == VB ? CodeParser.ParseVB(text) : CodeParser.ParseBraces(text);
+            return Language == CodeModelLanguageConstants.vsCMLanguageVB ? CodeParser.ParseVB(text) : CodeParser.ParseBraces(text);
         }
     }
 
@@ -236,9 +231,9 @@ namespace CalteBex.Ide
             m_document.Ide.Ui(() =>
             {
                 string[] lines = m_document.Editor.Text.Split(new[] { "\r\n" }, StringSplitOptions.None);
-                bool vb = FileCodeModelImpl.LanguageOf(m_document.FullName) == FileCodeModelImpl.VB;
+                bool vb = FileCodeModelImpl.LanguageOf(m_document.FullName) == CodeModelLanguageConstants.vsCMLanguageVB;
                 int[] depths = vb ? CodeParser.DepthsVB(lines) : CodeParser.DepthsBraces(lines);
-                string unit = FileCodeModelImpl.LanguageOf(m_document.FullName) == FileCodeModelImpl.VC ? "\t" : "    ";
+                string unit = FileCodeModelImpl.LanguageOf(m_document.FullName) == CodeModelLanguageConstants.vsCMLanguageVC ? "\t" : "    ";
                 for (int i = first; i <= last && i < lines.Length; i++)
                 {
                     string code = lines[i].Trim();
