@@ -226,7 +226,7 @@ namespace CalteBex.SubclassedEditor
 					if (key == editorHwnd)
 						editorView.IsActive = true;
 					else
-						editorView.IsActive = false; ;
+						editorView.IsActive = false;
 				}
 			}
 

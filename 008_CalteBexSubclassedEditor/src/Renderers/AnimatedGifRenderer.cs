@@ -49,8 +49,8 @@ namespace CalteBex.SubclassedEditor.Renderers
 			if (m_frameCount > 1)
 			{
 				int lastFrameEnd = 0;
-				PropertyItem propItems = m_bitmap.GetPropertyItem(PropertyTagFrameDelay);
-				byte[] t = propItems.Value;
+				PropertyItem frameDelayItem = m_bitmap.GetPropertyItem(PropertyTagFrameDelay);
+				byte[] frameDelays = frameDelayItem.Value;
 				for (int i = 0; i < m_frameCount; i++)
 				{
 					AniGifFrame frame = new AniGifFrame();
@@ -58,12 +58,12 @@ namespace CalteBex.SubclassedEditor.Renderers
 					// The frame delay property holds one 4-byte delay per frame; delays of 10 and
 					// 20 give frames 0..9 and 10..29.
 					// libgdiplus holds only the active frame's delay: each frame is read from itself.
-					if (t.Length < (i + 1) * 4)
+					if (frameDelays.Length < (i + 1) * 4)
 					{
 						m_bitmap.SelectActiveFrame(m_frameDimension, i);
-						t = m_bitmap.GetPropertyItem(PropertyTagFrameDelay).Value;
+						frameDelays = m_bitmap.GetPropertyItem(PropertyTagFrameDelay).Value;
 					}
-					lastFrameEnd += BitConverter.ToInt32(t, t.Length < (i + 1) * 4 ? 0 : i * 4);
+					lastFrameEnd += BitConverter.ToInt32(frameDelays, frameDelays.Length < (i + 1) * 4 ? 0 : i * 4);
 
 					// End timestamp refers to 1/100th's of a second
 					frame.EndTimestamp = lastFrameEnd - 1;
@@ -74,7 +74,7 @@ namespace CalteBex.SubclassedEditor.Renderers
 				// the last frame end timestamp to make sure we don't fall off
 				// the cliff.
 				m_interpolator = new RangeInterpolator(lastFrameEnd / 100f, 
-					0, (float)(lastFrameEnd - 1));
+					0, lastFrameEnd - 1);
 				// The value only advances 5 times a second, so frame changes are limited to that
 				// rate.
 				m_interpolator.Fps = 5;

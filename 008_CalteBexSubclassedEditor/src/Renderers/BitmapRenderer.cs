@@ -115,7 +115,6 @@ namespace CalteBex.SubclassedEditor.Renderers
 			int x = 0, y = 0;
 			Rectangle viewCoords = coordInfo.ViewCoords;
 			Size scrollUnits = coordInfo.ScrollUnits;
-			int editorLeft = coordInfo.EditorAreaLeftEdge;	// relative to the view coords
 			switch (m_alignment)
 			{
 				case ContentAlignment.TopLeft:

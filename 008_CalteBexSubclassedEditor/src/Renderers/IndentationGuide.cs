@@ -146,19 +146,19 @@ namespace CalteBex.SubclassedEditor.Renderers
 				// non-space character of current line under the cursor
 				IVsTextLines textLines = null;
 				int length = 0;
-				string str = "";
+				string lineText = "";
 				m_textView.GetBuffer(out textLines);
 				textLines.GetLengthOfLine(lineNum, out length);
-				textLines.GetLineText(lineNum, 0, lineNum, length, out str);
+				textLines.GetLineText(lineNum, 0, lineNum, length, out lineText);
 				bool hitNonSpace = false;
 				int numIndentSpaces = 0;
 				for (int i = 0; i < length; i++)
 				{
-					if (str[i] == ' ')
+					if (lineText[i] == ' ')
 					{
 						numIndentSpaces++;
 					}
-					else if (str[i] == '\t')
+					else if (lineText[i] == '\t')
 					{
 						// A tab advances to the next tab stop.
 						numIndentSpaces += m_editorExtents.TabSize - numIndentSpaces % m_editorExtents.TabSize;

@@ -38,10 +38,7 @@ namespace CalteBex.SubclassedEditor.Renderers
 			int topLeftY		= 0;
 
 			// Area of the control that is displaying the text
-			System.Drawing.Rectangle cbBounds = coordInfo.ViewCoords;
-
-			// Know how many vertical and horizontal pixels the scroll bars have been shifted left and up
-			System.Drawing.Size scrollUnits = coordInfo.ScrollUnits;
+			System.Drawing.Rectangle viewCoords = coordInfo.ViewCoords;
 
 			// We need two columns for the edge of the view coordinate where the left column is a remainder so our bitmap remains continuous
 			int	columnWidth = m_bitmap.Width;
@@ -56,21 +53,21 @@ namespace CalteBex.SubclassedEditor.Renderers
 				// Two extra tiles cover the partial tile at each edge. For example, a width of 120
 				// with 50-pixel tiles gives 4 columns spanning -30 to 170. A zero-sized bitmap
 				// throws DivideByZeroException here.
-				columnsToDraw = (cbBounds.Width / columnWidth) + 2;
-				rowsToDraw = (cbBounds.Height / rowHeight) + 2;
+				columnsToDraw = (viewCoords.Width / columnWidth) + 2;
+				rowsToDraw = (viewCoords.Height / rowHeight) + 2;
 
 				// For a non-negative Left this equals -(Left % columnWidth), so tiles follow the
 				// text. For example, Left 130 with width 50 gives 100 - 130 = -30.
-				topLeftX  = ( (cbBounds.Left / columnWidth) * columnWidth ) - cbBounds.Left;
-				topLeftY =  ( (cbBounds.Top / rowHeight) * rowHeight) - cbBounds.Top;
+				topLeftX  = ( (viewCoords.Left / columnWidth) * columnWidth ) - viewCoords.Left;
+				topLeftY =  ( (viewCoords.Top / rowHeight) * rowHeight) - viewCoords.Top;
 			}
 			else
 			{
 
 				// Locked tiles start at 0, so only one extra tile is needed for the right or
 				// bottom remainder.
-				columnsToDraw = cbBounds.Width / columnWidth + 1;
-				rowsToDraw = cbBounds.Height / rowHeight + 1;
+				columnsToDraw = viewCoords.Width / columnWidth + 1;
+				rowsToDraw = viewCoords.Height / rowHeight + 1;
 			}
 
 			// Compute the location of each block
