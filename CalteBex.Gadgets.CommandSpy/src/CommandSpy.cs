@@ -216,9 +216,8 @@ namespace CalteBex.Gadgets.CommandSpy
                 // is actually the only one. The last flag is set to true so that if the tool window does not exists it will be created.
                 //
                 ToolWindowPane window = this.FindToolWindow(typeof(MyToolWindow), 0, true);
-                // A missing pane or frame is turned into a
-                // COMException so it reaches the same logging and message box path as other
-                // failures.
+                // A missing pane or frame is turned into a COMException so it reaches the same
+                // logging and message box path as other failures.
                 if ((null == window) || (null == window.Frame))
                 {
                     throw new COMException( CommandSpy.GetResourceString( 109 ) );
